@@ -1,0 +1,272 @@
+using Avalonia.Controls;
+using Avalonia.Media;
+using Avalonia.Threading;
+using System;
+using System.Xml;
+using System.Diagnostics;
+using System.Threading.Tasks;
+using AvalonPellaTro.Libs;
+
+namespace AvalonPellaTro.PRG
+{
+    /// <summary>
+    /// Runs one game between two players picked from the setup list; a null engine on a side means
+    /// a human plays that side, and the game loop runs off the UI thread.
+    /// </summary>
+    internal class HumanComputerMatch
+    {
+        private const string HumanComputerSetupFile = @"SETUP\HumanEngineSetup.txt";
+
+        private GBoard gBoard;
+        private Label HumanCompMessage;
+        private BoardMoves movesVisualiser;
+
+        private byte[] Position;
+        private IEngine EngineWhite = null;
+        private IEngine EngineBlack = null;
+        private int[] HumanMove = new int[2];
+
+        public HumanComputerMatch(GBoard gBoard, BoardMoves movesVisualiser, Label HumanCompMessage,
+            int WhitePlayerIndex, int BlackPlayerIndex)
+        {
+            this.gBoard = gBoard;
+            this.HumanCompMessage = HumanCompMessage;
+            this.HumanMove[0] = -1;
+            this.HumanMove[1] = -1;
+            this.movesVisualiser = movesVisualiser;
+            (EngineWhite, EngineBlack) = SetEngineByIndex(WhitePlayerIndex, BlackPlayerIndex);
+            // Progress<T> captures the UI context here, so both handlers run on the UI thread even
+            // though the game loop runs in Task.Run.
+            var progressPosition = new Progress<PosReport>();
+            progressPosition.ProgressChanged += ProgressPosition_ProgressChanged;
+            var progressMessage = new Progress<ResultReport>();
+            progressMessage.ProgressChanged += this.MessageReport_ProgressChanged;
+            // The task is not awaited, so an exception in the game loop is not seen by the
+            // constructor.
+            Task.Run(() => TakeSingleGame(progressPosition, progressMessage));
+        }
+
+        private void MessageReport_ProgressChanged(object? sender, ResultReport e)
+        {
+            HumanCompMessage.IsVisible = true;
+            HumanCompMessage.Content = e.Message;
+        }
+
+        private void ProgressPosition_ProgressChanged(object? sender, PosReport e)
+        {
+            gBoard.DrawPositionWithAnimation(e.PositionCurrent, e.LastMove);
+            movesVisualiser.AddMoveToTable(e.LastMove, e.LastMoveTurn);
+        }
+
+        internal class ResultReport
+        {
+            public string Message { get; set; }
+
+            public ResultReport(byte[] Position)
+            {
+                (StaticMath8Stars.gameResult gameResult, int WhiteScore, int BlackScore) = CalcGameResult(Position);
+                string res;
+                if (gameResult == StaticMath8Stars.gameResult.WhiteWins)
+                    res = "White wins";
+                else if (gameResult == StaticMath8Stars.gameResult.BlackWins)
+                    res = "Black wins";
+                else
+                    res = "Draw";
+                Message = $"{res} {WhiteScore} : {BlackScore}!";
+            }
+
+            public static (StaticMath8Stars.gameResult result, int whiteScore, int blackScore)
+                CalcGameResult(byte[] finalPosition)
+            {
+                (int whiteScore, int blackScore) = StaticMath8Stars.StaticResult(finalPosition);
+                if ((whiteScore - blackScore) > 0)
+                {
+                    return (StaticMath8Stars.gameResult.WhiteWins, whiteScore, blackScore);
+                }
+                else if ((whiteScore - blackScore) < 0)
+                {
+                    return (StaticMath8Stars.gameResult.BlackWins, whiteScore, blackScore);
+                }
+                else
+                {
+                    return (StaticMath8Stars.gameResult.Draw, whiteScore, blackScore);
+                }
+            }
+        }
+
+
+        internal class PosReport
+        {
+            /// <summary>
+            /// Index 100 holds the side to move (1 white, 2 black), and the value 100 there ends
+            /// the game.
+            /// </summary>
+            public byte[] PositionCurrent { get; set; } = new byte[101];
+
+            public int[] LastMove { get; set; } = new int[2];
+
+            public int LastMoveTurn { get;  set; }
+
+            /// <summary>
+            /// The position is copied so later moves on the shared array cannot change a report
+            /// still queued for the UI.
+            /// </summary>
+            public PosReport(byte[] Position, int[] LastMoveMade, int LastMoveTurn)
+            {
+                Array.Copy(Position, PositionCurrent, Position.Length);
+                if (LastMoveMade != null)
+                {
+                    Array.Copy(LastMoveMade, LastMove, LastMoveMade.Length);
+                    this.LastMoveTurn = LastMoveTurn;
+                }
+                else
+                {
+                    // A null last move marks the initial position; LastMoveTurn becomes -1.
+                    LastMove = null;
+                    this.LastMoveTurn = -1;
+                }
+            }
+        }
+        /// <summary>
+        /// The human side only stores a move in HumanMove via MakeHumanrMove; this loop applies it
+        /// on its next pass and then clears it.
+        /// </summary>
+        public async void TakeSingleGame(IProgress<PosReport> progressPosition, IProgress<ResultReport> progressResult)
+        {
+            Position = StaticMath8Stars.CreateStandartInitialPosition();
+            progressPosition.Report(new PosReport(Position, null, -1));
+            // Blocks the worker thread for one second so the starting position is visible before
+            // play begins.
+            Task.Delay(1000).Wait();    //show initial position
+            while (Position[100] != 100)
+            {
+                if (NowIsHumanTurn())
+                {
+                    if (HumanMove[0] != -1 && HumanMove[1] != -1)
+                    {
+                        // The side is read before the move because MakeSquareMove updates
+                        // Position[100].
+                        var moveTurn = Position[100];
+                        StaticMath8Stars.MakeSquareMove(Position, HumanMove[0], HumanMove[1], Position[100]);
+                        // Set here rather than by the board so the wait below cannot pass before
+                        // the UI thread starts the animation.
+                        gBoard.AnimationIsRunning = true;
+                        progressPosition.Report(new PosReport(Position, HumanMove, moveTurn));
+                        //reset human move
+                        HumanMove[0] = -1; HumanMove[1] = -1;
+                    }
+                }
+                else
+                {
+                    int[] bestMove;
+                    if (Position[100] == 1)
+                    {
+                        bestMove = EngineWhite.ShowBestMove(Position);
+                    }
+                    else
+                    {
+                        bestMove = EngineBlack.ShowBestMove(Position);
+                    }
+                    var moveTurn = Position[100];
+                    StaticMath8Stars.MakeSquareMove(Position, bestMove[0], bestMove[1], Position[100]);
+                    gBoard.AnimationIsRunning = true;
+                    progressPosition.Report(new PosReport(Position, bestMove, moveTurn));
+                }
+                var anim = gBoard.AnimationIsRunning;
+                var stopwatch = Stopwatch.StartNew();
+                // While it is the human's turn and no move is stored, the flag is normally clear,
+                // so this returns at once and the loop polls every 50 ms.
+                await Task.Run(() => WaitForBoardAnimation(gBoard));
+                stopwatch.Stop();
+                var ms = stopwatch.ElapsedMilliseconds;
+                Task.Delay(50).Wait();
+            }
+            progressResult.Report(new ResultReport(Position));
+        }
+
+        private void WaitForBoardAnimation(GBoard gBoard)
+        {
+            while (gBoard.AnimationIsRunning)
+            {
+                Task.Delay(25).Wait();
+            }
+        }
+
+        public static void CreateHumanEngineList(ComboBox playerWhite, ComboBox playerBlack)
+        {
+            playerWhite.Items.Clear();
+            playerBlack.Items.Clear();
+            XmlDocument doc = new XmlDocument();
+            doc.Load(HumanComputerSetupFile);
+            // The XPath is absolute, so the root element must be Engines; each child needs an
+            // EngineName attribute.
+            XmlNode node = doc.DocumentElement.SelectSingleNode(@"/Engines");
+            foreach (XmlNode childNode in node.ChildNodes)
+            {
+                playerWhite.Items.Add((string)childNode.Attributes[@"EngineName"].InnerText);
+                playerBlack.Items.Add((string)childNode.Attributes[@"EngineName"].InnerText);
+            }
+            playerWhite.SelectedIndex = 0;
+            // Index 1 requires at least two entries in the setup file.
+            playerBlack.SelectedIndex = 1;
+
+        }
+
+        /// <summary>
+        /// Indexes follow the order of child nodes in the setup file, the same order used to fill
+        /// the combo boxes; an index with no match leaves that side null, which means human.
+        /// </summary>
+        private (IEngine, IEngine) SetEngineByIndex(int WhitePlayerIndex, int BlackPlayerIndex)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(HumanComputerSetupFile);
+            XmlNode node = doc.DocumentElement.SelectSingleNode(@"/Engines");
+            int index = 0;
+            foreach (XmlNode childNode in node.ChildNodes)
+            {
+                if (index == WhitePlayerIndex)
+                {
+                    EngineWhite = EngineSerial.CreateEngineFromXmlNode(childNode, -1, false);
+                }
+                if (index == BlackPlayerIndex)
+                {
+                    EngineBlack = EngineSerial.CreateEngineFromXmlNode(childNode, -1, false);
+                }
+                index++;
+            }
+            return (EngineWhite, EngineBlack);
+        }
+
+        public void MakeHumanrMove(int row, int col)
+        {
+            // -1 means the click did not hit a square.
+            if (row == -1 || col == -1)
+                return;
+            // Clicks during an animation are ignored so a move cannot be queued on top of one
+            // still being drawn.
+            if (gBoard.AnimationIsRunning)
+                return;
+            if (NowIsHumanTurn() && HumanMakeValidMove(row, col))
+            {
+                HumanMove[0] = row; HumanMove[1] = col;
+            }
+        }
+
+        private bool NowIsHumanTurn()
+        {
+            if (Position[100] == 1 && EngineWhite == null)
+                return true;
+            else if (Position[100] == 2 && EngineBlack == null)
+                return true;
+            else
+                return false;
+        }
+        private bool HumanMakeValidMove(int row, int col)
+        {
+            if (StaticMath8Stars.TrySquareMove(Position, row, col, Position[100]))
+                return true;
+            else
+                return false;
+        }
+    }
+}
