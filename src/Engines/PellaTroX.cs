@@ -9,7 +9,6 @@ using System.Threading.Channels;
 using TorchSharp;
 using static AvalonPellaTro.Libs.LibNN8Stars;
 using static AvalonPellaTro.Libs.StaticMath8Stars;
-using static AvalonPellaTro.PRG.LibGameLogic;
 using static TorchSharp.torch;
 using static TorchSharp.torch.nn;
 
@@ -167,7 +166,7 @@ namespace AvalonPellaTro.Engines
             // training.
             unitedNet.eval();
             // On the CPU, TorchSharp is limited to six threads for the whole process.
-            if (GPU == false) torch.num_threads = 6;
+            if (GPU == false) torch.set_num_threads(6);
         }
 
         /// <summary>

@@ -222,7 +222,7 @@ static class StaticMath8Stars
         Position[Indx] = FigValue;
     }
 
-    public static int GetPosSquare(byte[] Position, int Row, int Col)
+    public static int GetPosSquare(this byte[] Position, int Row, int Col)
     {
         int Indx = IndxRowCol(Row, Col);
         return Position[Indx];

@@ -1,6 +1,3 @@
-using AvalonPellaTro.NeuralNetwork;
-using AvalonPellaTro.PlayOff;
-
 namespace AvalonPellaTro.PRG
 {
     internal static class AppStart

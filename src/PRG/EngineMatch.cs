@@ -90,7 +90,7 @@ namespace AvalonPellaTro.PRG
         private int Engine1Wins = 0;   // engines stats
         private int Engine2Wins = 0;
         private int DrawsCount = 0;
-        const string EngineMatchSetupFile = "SETUP\\EngineMatchSetup.txt";
+        const string EngineMatchSetupFile = "SETUP/EngineMatchSetup.txt";
         GBoard gBoard;
         Label lbEngine1MoveInfo; Label lbEngine2MoveInfo;
         Label labelGameResult; Label labelMatchResult;
@@ -358,7 +358,7 @@ namespace AvalonPellaTro.PRG
             {
                 EngineName = nodeEngine.Attributes["EngineName"].InnerText;
                 // The path is relative to the working directory, like the setup file.
-                NNPath = @"BattleNet\" + NNFileName;
+                NNPath = @"BattleNet/" + NNFileName;
             }
             else
             {

@@ -15,7 +15,7 @@ namespace AvalonPellaTro.PRG
     /// </summary>
     internal class HumanComputerMatch
     {
-        private const string HumanComputerSetupFile = @"SETUP\HumanEngineSetup.txt";
+        private const string HumanComputerSetupFile = @"SETUP/HumanEngineSetup.txt";
 
         private GBoard gBoard;
         private Label HumanCompMessage;
