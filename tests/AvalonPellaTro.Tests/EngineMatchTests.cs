@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using System.Xml;
 using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
 using Avalonia.Headless.XUnit;
@@ -22,9 +21,7 @@ public class EngineMatchTests
     [Fact]
     public void AMatchSwapsColoursEachGameAndCreditsWinsToTheEngine()
     {
-        var doc = new XmlDocument();
-        doc.Load("SETUP/EngineMatchSetup.txt");
-        var entries = doc.DocumentElement!.ChildNodes.Cast<XmlNode>().ToList();
+        var entries = TestApp.SetupEntries("SETUP/EngineMatchSetup.txt");
         IEngine engine1 = EngineSerial.CreateEngineFromXmlNode(entries[0]);
         IEngine engine2 = EngineSerial.CreateEngineFromXmlNode(entries[1]);
         var matchReports = new Collector<EngineMatch.MatchReport>();

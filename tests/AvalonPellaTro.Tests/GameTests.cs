@@ -77,9 +77,7 @@ public class GameTests
     [Fact]
     public void PellaTroXFromItsSetupEntryAnswersALegalMoveAndReportsItsSearch()
     {
-        var doc = new XmlDocument();
-        doc.Load("SETUP/HumanEngineSetup.txt");
-        XmlNode entry = doc.DocumentElement!.ChildNodes.Cast<XmlNode>()
+        XmlNode entry = TestApp.SetupEntries("SETUP/HumanEngineSetup.txt")
             .First(node => node.Attributes!["EngineType"]!.InnerText == "PellaTroX");
         IEngine engine = EngineSerial.CreateEngineFromXmlNode(entry, -1, false);
 

@@ -11,9 +11,7 @@ public class StartTests
 {
     private static List<string> EngineNames(string setupFile)
     {
-        var doc = new XmlDocument();
-        doc.Load(setupFile);
-        return doc.DocumentElement!.ChildNodes.Cast<XmlNode>()
+        return TestApp.SetupEntries(setupFile)
             .Select(node => node.Attributes!["EngineName"]!.InnerText).ToList();
     }
 

@@ -1,7 +1,7 @@
 using Avalonia;
 using Avalonia.Headless;
+using System.Xml;
 using Avalonia.Threading;
-using AvalonPellaTro;
 
 [assembly: AvaloniaTestApplication(typeof(AvalonPellaTro.Tests.TestApp))]
 
@@ -26,6 +26,16 @@ public static class TestApp
             Dispatcher.UIThread.RunJobs();
             Thread.Sleep(10);
         }
+    }
+
+    /// <summary>
+    /// The player entries of a setup file, in the order the program lists them.
+    /// </summary>
+    public static List<XmlNode> SetupEntries(string setupFile)
+    {
+        var doc = new XmlDocument();
+        doc.Load(setupFile);
+        return doc.DocumentElement!.ChildNodes.Cast<XmlNode>().ToList();
     }
 
     /// <summary>
