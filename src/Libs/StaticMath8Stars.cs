@@ -579,9 +579,9 @@ static class StaticMath8Stars
     public static List<int[]> MiniBatchSplit(int NMiniBatches, int ArrayLength)
     {
         List<int[]> bounds = new List<int[]>(NMiniBatches);
-        // Rounding the batch size up can leave the last batch with a start past its end. For
-        // example, 5 items in 4 batches gives a final batch of [6,4]. NMiniBatches of 0 throws on
-        // the modulo.
+        // Rounding the batch size up can leave the last batches with a start past their end, and
+        // no end passes the last index. For example, 5 items in 4 batches gives [4,4] and a final
+        // batch of [6,4]. NMiniBatches of 0 throws on the modulo.
         int WorkPerBatch;
         if (ArrayLength % NMiniBatches == 0)
         {
@@ -598,7 +598,7 @@ static class StaticMath8Stars
             bounds[i][0] = WorkPerBatch * i;
             if (i != NMiniBatches - 1)
             {
-                bounds[i][1] = bounds[i][0] + WorkPerBatch - 1;
+                bounds[i][1] = Math.Min(bounds[i][0] + WorkPerBatch - 1, ArrayLength - 1);
             }
             else
             {

@@ -67,6 +67,15 @@ public class RulesTests
     }
 
     [Fact]
+    public void MiniBatchesCoverEveryIndexOnceAndNoneBeyondTheArray()
+    {
+        // 5 items in 4 batches rounds the batch size up to 2, so the third batch reaches the end.
+        var covered = MiniBatchSplit(4, 5)
+            .SelectMany(batch => Enumerable.Range(batch[0], Math.Max(0, batch[1] - batch[0] + 1)));
+        Assert.Equal(Enumerable.Range(0, 5), covered);
+    }
+
+    [Fact]
     public void TheResultReportNamesTheWinnerAndTheCount()
     {
         byte[] whiteWins = Board(GameOver, (4, 4, WhiteFig), (4, 5, WhiteFig), (5, 5, BlackFig));
