@@ -76,9 +76,15 @@ namespace AvalonPellaTro
         public void StartEngineGames_Click(object? sender, Avalonia.Interactivity.RoutedEventArgs args)
         {
             EngineMatch engineMatch = new EngineMatch();
-            // tbGamesTotal must hold an integer; Convert.ToInt32 throws on other text.
+            // tbGamesTotal must hold an integer; other text is reported and starts no match.
+            if (!int.TryParse(this.tbGamesTotal.Text, out int gamesTotal))
+            {
+                this.lbGameProgressInfo.IsVisible = true;
+                this.lbGameProgressInfo.Content = "Games total must be a whole number";
+                return;
+            }
             engineMatch.StartEngineMatchAsinc(this.boardMain,  boardMoves,
-                Convert.ToInt32(this.tbGamesTotal.Text),
+                gamesTotal,
                 this.lbEngine1MoveInfo, this.lbEngine2MoveInfo, this.lbGameProgressInfo,
                 this.lbMathResult, this.lbEngine1Info, this.lbEngine2Info,
                 cbEngine01.SelectedIndex, cbEngine02.SelectedIndex, this.btStartSelfPlay, 0);

@@ -58,6 +58,20 @@ public class EngineMatchTests
     }
 
     [AvaloniaFact]
+    public void AGamesTotalThatIsNoNumberIsReportedAndStartsNoMatch()
+    {
+        var window = TestApp.ShowMainWindow();
+        window.tbGamesTotal.Text = "ten";
+
+        window.btStartSelfPlay.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+        Assert.True(window.lbGameProgressInfo.IsVisible);
+        Assert.Equal("Games total must be a whole number", window.lbGameProgressInfo.Content);
+        Assert.Equal("Engine 1 info", window.lbEngine1Info.Content);
+        window.Close();
+    }
+
+    [AvaloniaFact]
     public void TheTestButtonsDrawTheBoardAndFillTheMovesTable()
     {
         var window = TestApp.ShowMainWindow();
