@@ -131,7 +131,7 @@ namespace AvalonPellaTro.PRG
         /// The human side only stores a move in HumanMove via MakeHumanrMove; this loop applies it
         /// on its next pass and then clears it.
         /// </summary>
-        public async void TakeSingleGame(IProgress<PosReport> progressPosition, IProgress<ResultReport> progressResult)
+        public async Task TakeSingleGame(IProgress<PosReport> progressPosition, IProgress<ResultReport> progressResult)
         {
             Position = StaticMath8Stars.CreateStandartInitialPosition();
             progressPosition.Report(new PosReport(Position, null, -1));

@@ -35,6 +35,11 @@ public class GameTests
         window.MouseUp(point, MouseButton.Left);
     }
 
+    private class FailingProgress<T> : IProgress<T>
+    {
+        public void Report(T value) => throw new InvalidOperationException("The board is gone.");
+    }
+
     private static bool WhiteToMoveShown(MainWindow window) => window.moveTurn.IsVisible
         && ((ISolidColorBrush)window.moveTurn.Fill!).Color == Colors.White;
 
@@ -71,6 +76,21 @@ public class GameTests
         TestApp.PumpUntil(() => moves.Count == 2 && WhiteToMoveShown(window));
         Assert.Equal(BoardMoves.MoveToNotation(whiteMove), moves[0].MoveWhite);
         Assert.NotNull(moves[1].MoveBlack);
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task AFailureInTheGameLoopFaultsItsTaskInsteadOfEndingTheProgram()
+    {
+        var window = TestApp.ShowMainWindow();
+        // Human against human, so the loop that the match starts itself only waits for clicks.
+        window.cbHCEngine02.SelectedIndex = 0;
+        window.btHCStartPlay.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+        Task game = window.HCMatch.TakeSingleGame(new FailingProgress<HumanComputerMatch.PosReport>(),
+            new Progress<HumanComputerMatch.ResultReport>());
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => game);
         window.Close();
     }
 
