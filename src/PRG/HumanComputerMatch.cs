@@ -142,6 +142,9 @@ namespace AvalonPellaTro.PRG
             {
                 if (NowIsHumanTurn())
                 {
+                    // The lock keeps a click from storing a move while this one is read, applied
+                    // and cleared.
+                    lock (HumanMove)
                     if (HumanMove[0] != -1 && HumanMove[1] != -1)
                     {
                         // The side is read before the move because MakeSquareMove updates
@@ -246,6 +249,9 @@ namespace AvalonPellaTro.PRG
             // still being drawn.
             if (gBoard.AnimationIsRunning)
                 return;
+            // Checked and stored under the game loop's lock, so the move fits the position it is
+            // applied to.
+            lock (HumanMove)
             if (NowIsHumanTurn() && HumanMakeValidMove(row, col))
             {
                 HumanMove[0] = row; HumanMove[1] = col;
