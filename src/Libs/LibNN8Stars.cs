@@ -298,7 +298,8 @@ internal class LibNN8Stars
                 using var conMx = ConvModule.forward(tensorOut1);
                 // ReLU is applied before the skip addition, so the output can contain values from
                 // the input that ReLU would have clipped.
-                var tensorOut2 = torch.nn.functional.relu(conMx) + inputX;
+                using var reluOut = torch.nn.functional.relu(conMx);
+                var tensorOut2 = reluOut + inputX;
 
                 return tensorOut2;
             }
@@ -416,7 +417,8 @@ internal class LibNN8Stars
                 using var convM = ConvModule.forward(input);
                 using var tensorOut1 = torch.nn.functional.relu(convM);
                 using var conMx = ConvModule.forward(tensorOut1);
-                var tensorOut2 = torch.nn.functional.relu(conMx) + inputX;
+                using var reluOut = torch.nn.functional.relu(conMx);
+                var tensorOut2 = reluOut + inputX;
 
                 return tensorOut2;
             }
@@ -519,7 +521,8 @@ internal class LibNN8Stars
                 using var convM = ConvModule.forward(input);
                 using var tensorOut1 = torch.nn.functional.relu(convM);
                 using var conMx = ConvModule.forward(tensorOut1);
-                var tensorOut2 = torch.nn.functional.relu(conMx) + inputX;
+                using var reluOut = torch.nn.functional.relu(conMx);
+                var tensorOut2 = reluOut + inputX;
 
                 return tensorOut2;
             }
@@ -631,7 +634,8 @@ internal class LibNN8Stars
                 using var convM = ConvModule.forward(input);
                 using var tensorOut1 = torch.nn.functional.relu(convM);
                 using var conMx = ConvModule.forward(tensorOut1);
-                var tensorOut2 = torch.nn.functional.relu(conMx) + inputX;
+                using var reluOut = torch.nn.functional.relu(conMx);
+                var tensorOut2 = reluOut + inputX;
 
                 return tensorOut2;
             }
@@ -739,7 +743,8 @@ internal class LibNN8Stars
                 using var convM = ConvModule.forward(input);
                 using var tensorOut1 = torch.nn.functional.relu(convM);
                 using var conMx = ConvModule.forward(tensorOut1);
-                var tensorOut2 = torch.nn.functional.relu(conMx) + inputX;
+                using var reluOut = torch.nn.functional.relu(conMx);
+                var tensorOut2 = reluOut + inputX;
 
                 return tensorOut2;
             }
@@ -774,8 +779,8 @@ internal class LibNN8Stars
 
     /// <summary>
     /// Copies a 2D tensor into a managed array one element at a time via item, so the cost grows
-    /// with every element. The tensor must have at least two dimensions and hold values readable as
-    /// float.
+    /// with every element; each index tensor is disposed at once. The tensor must have at least
+    /// two dimensions and hold values readable as float.
     /// </summary>
     internal static float[,] Create2DArrayFromTensor(Tensor Tensor2D)
     {
@@ -785,9 +790,11 @@ internal class LibNN8Stars
         float[,] array2D = new float[TensorDim0, TensorDim1];
         for (int i = 0; i < TensorDim0; i++)
         {
+            using var row = Tensor2D[i];
             for (int j = 0; j < TensorDim1; j++)
             {
-                array2D[i, j] = Tensor2D[i][j].item<float>();
+                using var element = row[j];
+                array2D[i, j] = element.item<float>();
             }
         }
         return array2D;
