@@ -1,5 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Media;
+using System.Globalization;
 using System.Xml;
 using static AvalonPellaTro.Libs.StaticMath8Stars;
 
@@ -344,10 +345,11 @@ namespace AvalonPellaTro.PRG
         public static IEngine CreateEnginePellaTroX(XmlNode nodeEngine, int SqlEpoch, bool RoundRobin)
         {
             // Every numeric attribute is required. A missing attribute or a non-numeric value
-            // throws, and Convert.ToSingle parses with the current culture.
+            // throws, and ExpParam is read with the invariant culture, as the setup files write a
+            // dot for the decimal point.
             int MctsLoopsMax = Convert.ToInt32(nodeEngine.Attributes["MctsLoopsMax"].InnerText);
             int NodeLoops = Convert.ToInt32(nodeEngine.Attributes["NodeLoops"].InnerText);
-            float ExpParam = Convert.ToSingle(nodeEngine.Attributes["ExpParam"].InnerText);
+            float ExpParam = Convert.ToSingle(nodeEngine.Attributes["ExpParam"].InnerText, CultureInfo.InvariantCulture);
             string NNVersion = nodeEngine.Attributes["NNVersion"].InnerText;
             string NNFileName = nodeEngine.Attributes["NNFileName"].InnerText;
             string OverrideInfo = $"Type: PellaTroX, MCTS loops: {MctsLoopsMax} Node loops: {NodeLoops} expParam {ExpParam}";
