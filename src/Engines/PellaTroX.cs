@@ -216,6 +216,8 @@ namespace AvalonPellaTro.Engines
             }
 
             (int bestRow, int bestCol, List<int[]> mctsValues) = MainMCTSLoop(Position);
+            // The note reports the time of the search just run.
+            timeInSeconds = Math.Round((double)CalculationTime / 1000, 2);
 
             var returnData = new BestMoveData()
             {
@@ -555,7 +557,7 @@ namespace AvalonPellaTro.Engines
                 }
             }
 
-            if (presentedIndices.Count > 1)
+            if (presentedIndices.Count == 1)
             {
                 return presentedIndices[0];
             }
@@ -694,7 +696,7 @@ namespace AvalonPellaTro.Engines
                 }
             }
 
-            if (presentedIndices.Count > 1)
+            if (presentedIndices.Count == 1)
             {
                 return presentedIndices[0];
             }
