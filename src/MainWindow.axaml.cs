@@ -67,8 +67,10 @@ namespace AvalonPellaTro
             this.lbGameProgressInfo.IsVisible = true;
             this.lbGameProgressInfo.Content = "White: " + textW + ", Black: " + textB;
 
-            // A new match replaces the previous one, so only the latest game receives board
-            // clicks.
+            // A new match replaces the previous one and stops its game, so only the latest game
+            // receives board clicks and draws on the board.
+            if (HCMatch != null)
+                HCMatch.GameStopped = true;
             HCMatch = new HumanComputerMatch(boardMain, boardMoves, this.lbProgHCResult, cbHCEngine01.SelectedIndex, cbHCEngine02.SelectedIndex);
            
         }

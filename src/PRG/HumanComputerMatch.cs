@@ -25,6 +25,8 @@ namespace AvalonPellaTro.PRG
         private IEngine EngineWhite = null;
         private IEngine EngineBlack = null;
         private int[] HumanMove = new int[2];
+        // Set when a new match replaces this one; the game loop then ends and reports no more.
+        internal volatile bool GameStopped = false;
 
         public HumanComputerMatch(GBoard gBoard, BoardMoves movesVisualiser, Label HumanCompMessage,
             int WhitePlayerIndex, int BlackPlayerIndex)
@@ -138,7 +140,7 @@ namespace AvalonPellaTro.PRG
             // Blocks the worker thread for one second so the starting position is visible before
             // play begins.
             Task.Delay(1000).Wait();    //show initial position
-            while (Position[100] != 100)
+            while (Position[100] != 100 && !GameStopped)
             {
                 if (NowIsHumanTurn())
                 {
@@ -170,6 +172,9 @@ namespace AvalonPellaTro.PRG
                     {
                         bestMove = EngineBlack.ShowBestMove(Position);
                     }
+                    // A match replaced during the engine's search leaves the board to the new one.
+                    if (GameStopped)
+                        break;
                     var moveTurn = Position[100];
                     StaticMath8Stars.MakeSquareMove(Position, bestMove[0], bestMove[1], Position[100]);
                     gBoard.AnimationIsRunning = true;
@@ -184,7 +189,8 @@ namespace AvalonPellaTro.PRG
                 var ms = stopwatch.ElapsedMilliseconds;
                 Task.Delay(50).Wait();
             }
-            progressResult.Report(new ResultReport(Position));
+            if (!GameStopped)
+                progressResult.Report(new ResultReport(Position));
         }
 
         private void WaitForBoardAnimation(GBoard gBoard)

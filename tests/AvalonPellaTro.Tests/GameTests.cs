@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Text.RegularExpressions;
 using System.Xml;
 using Avalonia;
 using Avalonia.Controls;
@@ -76,6 +77,25 @@ public class GameTests
         TestApp.PumpUntil(() => moves.Count == 2 && WhiteToMoveShown(window));
         Assert.Equal(BoardMoves.MoveToNotation(whiteMove), moves[0].MoveWhite);
         Assert.NotNull(moves[1].MoveBlack);
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public void StartingAnotherGameStopsThePreviousOne()
+    {
+        var window = TestApp.ShowMainWindow();
+        var moves = (ObservableCollection<BoardMoves.RowMoves>)window.MovesGrid1.ItemsSource!;
+        window.cbHCEngine01.SelectedIndex = 1; // Random
+        window.cbHCEngine02.SelectedIndex = 1; // Random
+        window.btHCStartPlay.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        TestApp.PumpUntil(() => moves.Count == 2);
+        window.btHCStartPlay.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+        // The table holds the new game's moves alone: each added one disc to the four it began with.
+        TestApp.PumpUntil(() => window.lbProgHCResult.IsVisible, 120000);
+        var score = Regex.Match((string)window.lbProgHCResult.Content!, @"(\d+) : (\d+)");
+        int movesMade = moves.Count(row => row.MoveBlack != null) + moves.Count(row => row.MoveWhite != null);
+        Assert.Equal(int.Parse(score.Groups[1].Value) + int.Parse(score.Groups[2].Value) - 4, movesMade);
         window.Close();
     }
 
