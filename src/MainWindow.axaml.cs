@@ -51,7 +51,7 @@ namespace AvalonPellaTro
             // HCMatch stays null until a human-engine game is started; until then, clicks on the
             // board are ignored.
             if (HCMatch != null)
-                HCMatch.MakeHumanrMove(row, col);
+                HCMatch.MakeHumanMove(row, col);
 
         }
 
@@ -85,10 +85,10 @@ namespace AvalonPellaTro
                 this.lbGameProgressInfo.Content = "Games total must be a whole number";
                 return;
             }
-            engineMatch.StartEngineMatchAsinc(this.boardMain,  boardMoves,
+            engineMatch.StartEngineMatchAsync(this.boardMain,  boardMoves,
                 gamesTotal,
                 this.lbEngine1MoveInfo, this.lbEngine2MoveInfo, this.lbGameProgressInfo,
-                this.lbMathResult, this.lbEngine1Info, this.lbEngine2Info,
+                this.lbMatchResult, this.lbEngine1Info, this.lbEngine2Info,
                 cbEngine01.SelectedIndex, cbEngine02.SelectedIndex, this.btStartSelfPlay, 0);
         }
 

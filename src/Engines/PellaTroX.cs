@@ -28,9 +28,9 @@ namespace AvalonPellaTro.Engines
         private NetVersion netVersion;
         private Module<Tensor, (Tensor, Tensor)> unitedNet;
 
-        #region Class SimReasult for extended loop testing, not used now
+        #region Class SimResult for extended loop testing, not used now
 
-        private class SimReasult
+        private class SimResult
         {
             public bool GameOver = false;
             public int WhiteWins = 0;
@@ -52,7 +52,7 @@ namespace AvalonPellaTro.Engines
         private class TreeNodeMCTS
         {
 
-            public TreeNodeMCTS rootNode;
+            public TreeNodeMCTS parentNode;
             public List<TreeNodeMCTS> ChildNodesList = new();
             public List<int> BackPropOrder = new();
 
@@ -77,9 +77,9 @@ namespace AvalonPellaTro.Engines
             public int lastMoveCol = -1;
             public byte[] nodePosition;
 
-            public TreeNodeMCTS(TreeNodeMCTS rootNode, byte[] nodePosition, int nodeDepth)
+            public TreeNodeMCTS(TreeNodeMCTS parentNode, byte[] nodePosition, int nodeDepth)
             {
-                this.rootNode = rootNode;
+                this.parentNode = parentNode;
                 this.nodeDepth = nodeDepth;
                 this.nodePosition = nodePosition;
             }
@@ -121,7 +121,7 @@ namespace AvalonPellaTro.Engines
 
         private int mctsLoopsMax { get; set; }
         private int nodeLoops { get; set; }
-        private int NodesSimulayedTotal { get; set; } = 0;
+        private int NodesSimulatedTotal { get; set; } = 0;
         private int ValueSimulationsTotal { get; set; } = 0;
         private int PolicySimulationsTotal { get; set; } = 0;
         private int TorchThreadsMax { get; set; } = 1;
@@ -198,7 +198,7 @@ namespace AvalonPellaTro.Engines
         /// <returns></returns>
         public BestMoveData ShowsBestMoveAndStat(byte[] Position)
         {    
-            float nodesPerSecond = (float)NodesSimulayedTotal / (float)CalculationTime * 1000f;
+            float nodesPerSecond = (float)NodesSimulatedTotal / (float)CalculationTime * 1000f;
             double timeInSeconds = Math.Round((double)CalculationTime / 1000, 2);
 
             var figures = FiguresOnTheBoard(Position);
@@ -210,7 +210,7 @@ namespace AvalonPellaTro.Engines
                 var data = new BestMoveData()
                 {
                     BestMove = mv,
-                    MoveInfo = $"MCTS loops: {NodesSimulayedTotal} Sec: {timeInSeconds} "
+                    MoveInfo = $"MCTS loops: {NodesSimulatedTotal} Sec: {timeInSeconds} "
                 };
                 return data;
             }
@@ -222,7 +222,7 @@ namespace AvalonPellaTro.Engines
             var returnData = new BestMoveData()
             {
                 BestMove = [bestRow, bestCol],
-                MoveInfo = $"Nodes total: {NodesSimulayedTotal} Sec: {timeInSeconds} "
+                MoveInfo = $"Nodes total: {NodesSimulatedTotal} Sec: {timeInSeconds} "
             };
             return returnData; 
         }
@@ -237,7 +237,7 @@ namespace AvalonPellaTro.Engines
         {
             var stopWatch = Stopwatch.StartNew();
             // Counters are reset per search, so the move note reports this search only.
-            NodesSimulayedTotal = 0;
+            NodesSimulatedTotal = 0;
             ValueSimulationsTotal = 0;
             PolicySimulationsTotal = 0;
 
@@ -267,13 +267,13 @@ namespace AvalonPellaTro.Engines
             int maxSimulatedIndex = FindMaxSimulationNodeIndex(treeRootNode);
             // The root has children only if the position has a move and mctsLoopsMax is at least
             // 1, since the first loop expands the root.
-            TreeNodeMCTS maxSimilatedNode = treeRootNode.ChildNodesList[maxSimulatedIndex];
+            TreeNodeMCTS maxSimulatedNode = treeRootNode.ChildNodesList[maxSimulatedIndex];
 
             //Find MCTS values
             List<int[]> mctsValues = FindMctsValues(treeRootNode);
 
             //Return
-            return (maxSimilatedNode.lastMoveRow, maxSimilatedNode.lastMoveCol, mctsValues); //Returning for enginning game only
+            return (maxSimulatedNode.lastMoveRow, maxSimulatedNode.lastMoveCol, mctsValues); //Returning for enginning game only
         }
 
         //=========================================================================================
@@ -321,21 +321,21 @@ namespace AvalonPellaTro.Engines
         }
 
         //MCTS: Node Simulation. MCTS step 3
-        private void SimulateNode(TreeNodeMCTS treeNodeMCST)
+        private void SimulateNode(TreeNodeMCTS treeNodeMCTS)
         {
-            if (treeNodeMCST.ChildNodesList.Count == 0)
+            if (treeNodeMCTS.ChildNodesList.Count == 0)
                 return;
             // A non-empty BackPropOrder means this node was already evaluated, so the net runs at
             // most once per node.
-            if (treeNodeMCST.BackPropOrder.Count > 0)
+            if (treeNodeMCTS.BackPropOrder.Count > 0)
                 return;
 
             //Step 1 extract positions
-            List<byte[]> childPositions = treeNodeMCST.ExtractChildPositions();
+            List<byte[]> childPositions = treeNodeMCTS.ExtractChildPositions();
                 // The parent position is appended last. Its row supplies the policy for the
                 // children, while value rows 0..n-1 match ChildNodesList by index and the parent's
                 // value row is never read.
-                childPositions.Add(treeNodeMCST.nodePosition);
+                childPositions.Add(treeNodeMCTS.nodePosition);
 
             //Split by pieces to make mini-batches
             List<List<int[]>> groupedMoves = new List<List<int[]>>();
@@ -370,13 +370,13 @@ namespace AvalonPellaTro.Engines
                 outputPolicyNet = outputPolicyNet.cpu();
 
                 //For ValueNet result simulate positions
-                SimulatePositionValues(random, treeNodeMCST.ChildNodesList, outputValueNet, nodeLoops);
+                SimulatePositionValues(random, treeNodeMCTS.ChildNodesList, outputValueNet, nodeLoops);
 
                 //For PolicyNet calculate node prossible values for MCTS
-                CalculatePolicyNetValues(treeNodeMCST, outputPolicyNet);
+                CalculatePolicyNetValues(treeNodeMCTS, outputPolicyNet);
 
                 //Create an order array for backpropagation
-                CreateBackPropOrderArray(treeNodeMCST);
+                CreateBackPropOrderArray(treeNodeMCTS);
 
                 //Free the memory
                 outputValueNet.Dispose();
@@ -390,45 +390,45 @@ namespace AvalonPellaTro.Engines
         }
 
         //MCTS: Node Back Propagation
-        private void BackPropagate(TreeNodeMCTS treeNodeMCST)
+        private void BackPropagate(TreeNodeMCTS treeNodeMCTS)
         {
             //If no child nodes then get final node results
-            if (treeNodeMCST.ChildNodesList.Count > 0)
+            if (treeNodeMCTS.ChildNodesList.Count > 0)
             {
                 // Each loop back-propagates exactly one child's direct results, taken in
                 // BackPropOrder. SimulatedChildNodesCount is both the cursor into that order and
                 // the count done, so it stays between 0 and the child count.
-                var nodeIndex = treeNodeMCST.BackPropOrder[treeNodeMCST.SimulatedChildNodesCount];
-                BackPropagateNode(treeNodeMCST.ChildNodesList[nodeIndex], 
-                    treeNodeMCST.ChildNodesList[nodeIndex].whiteWinsDirect, 
-                    treeNodeMCST.ChildNodesList[nodeIndex].blackWinsDirect, 
-                    treeNodeMCST.ChildNodesList[nodeIndex].drawsDirect);
-                treeNodeMCST.SimulatedChildNodesCount++;
+                var nodeIndex = treeNodeMCTS.BackPropOrder[treeNodeMCTS.SimulatedChildNodesCount];
+                BackPropagateNode(treeNodeMCTS.ChildNodesList[nodeIndex], 
+                    treeNodeMCTS.ChildNodesList[nodeIndex].whiteWinsDirect, 
+                    treeNodeMCTS.ChildNodesList[nodeIndex].blackWinsDirect, 
+                    treeNodeMCTS.ChildNodesList[nodeIndex].drawsDirect);
+                treeNodeMCTS.SimulatedChildNodesCount++;
             }
             else
             {
-                (int whiteWins, int blackWins, int draws) = ResultsOfFinalNode(treeNodeMCST);
-                BackPropagateNode(treeNodeMCST, whiteWins, blackWins, draws);
+                (int whiteWins, int blackWins, int draws) = ResultsOfFinalNode(treeNodeMCTS);
+                BackPropagateNode(treeNodeMCTS, whiteWins, blackWins, draws);
             }  
 
             //Increment loops counter
-            NodesSimulayedTotal++;
+            NodesSimulatedTotal++;
         }
 
         //Logic for nodes backpropagatin
-        private void BackPropagateNode(TreeNodeMCTS treeNodeMCST, 
+        private void BackPropagateNode(TreeNodeMCTS treeNodeMCTS, 
             int WhiteWins, int BlackWins, int Draws)
         {
-            treeNodeMCST.whiteWins += WhiteWins;
-            treeNodeMCST.blackWins += BlackWins;
-            treeNodeMCST.draws += Draws;
-            treeNodeMCST.nVisits++;
+            treeNodeMCTS.whiteWins += WhiteWins;
+            treeNodeMCTS.blackWins += BlackWins;
+            treeNodeMCTS.draws += Draws;
+            treeNodeMCTS.nVisits++;
 
-            if (treeNodeMCST.rootNode != null)
+            if (treeNodeMCTS.parentNode != null)
             {
                 // The same counts are added to every ancestor up to the root. nVisits therefore
                 // counts back-propagations passing through a node, not loops spent on it.
-                BackPropagateNode(treeNodeMCST.rootNode, WhiteWins, BlackWins, Draws);
+                BackPropagateNode(treeNodeMCTS.parentNode, WhiteWins, BlackWins, Draws);
             }
         }
 
@@ -450,11 +450,11 @@ namespace AvalonPellaTro.Engines
                 {
                     float chanceWinWhite = outputValueNet[xCounter][0].item<float>();
                     float chanceWinBlack = outputValueNet[xCounter][1].item<float>();
-                    var treshBlack = chanceWinWhite;
+                    var threshBlack = chanceWinWhite;
                     // Thresholds split [0,1) into white, black and draw bands, and the draw share
                     // is whatever is left of 1. Example: with 0.5 and 0.3 and 10 simulations,
                     // about 5 white wins, 3 black wins and 2 draws are expected.
-                    var treshDraw = chanceWinWhite + chanceWinBlack;
+                    var threshDraw = chanceWinWhite + chanceWinBlack;
 
                     int whiteWins = 0;
                     int blackWins = 0;
@@ -462,8 +462,8 @@ namespace AvalonPellaTro.Engines
                     for (int simCounter = 0; simCounter < NSimulations; simCounter++)
                     {
                         double generated = rnd.NextDouble();
-                        if (generated <= treshBlack) whiteWins++;
-                        else if (generated > treshBlack && generated <= treshDraw) blackWins++;
+                        if (generated <= threshBlack) whiteWins++;
+                        else if (generated > threshBlack && generated <= threshDraw) blackWins++;
                         else drawsCount++;
                     }
                     // The net's two columns are read as white/black only when the child's
@@ -569,12 +569,12 @@ namespace AvalonPellaTro.Engines
 
         //Auxiliary for ValueNet
         private (int whiteWinsDirect, int blackWinsDirect, int drawsDirect) 
-            ResultsOfFinalNode(TreeNodeMCTS treeNodeMCST)
+            ResultsOfFinalNode(TreeNodeMCTS treeNodeMCTS)
         {
             // A finished leaf reached by selection contributes nodeLoops results, matching the
             // size of a simulated child's batch.
             int simCounter = nodeLoops;
-            (int WhiteObjects, int BlackObjects) = StaticResult(treeNodeMCST.nodePosition);
+            (int WhiteObjects, int BlackObjects) = StaticResult(treeNodeMCTS.nodePosition);
             if (WhiteObjects > BlackObjects) return (simCounter, 0, 0);
             else if (WhiteObjects < BlackObjects) return (0, simCounter, 0);
             else return (0, 0, simCounter);
@@ -602,13 +602,13 @@ namespace AvalonPellaTro.Engines
                 // 1) / 10 = 0.7, and with prior 0.2 the key is 0.9.
                 int totalDirectsCount = ChildNode.whiteWinsDirect + ChildNode.blackWinsDirect + ChildNode.drawsDirect;
 
-                float whiteWinChanceDirect = 0f;
+                float winChanceDirect = 0f;
                 if (Node.NodeMoveTurn() == 1)
-                    whiteWinChanceDirect = (float)(ChildNode.whiteWinsDirect + 0.5f * ChildNode.drawsDirect) / (float)totalDirectsCount;
+                    winChanceDirect = (float)(ChildNode.whiteWinsDirect + 0.5f * ChildNode.drawsDirect) / (float)totalDirectsCount;
                 else
-                    whiteWinChanceDirect = (float)(ChildNode.blackWinsDirect + 0.5f * ChildNode.drawsDirect) / (float)totalDirectsCount;
+                    winChanceDirect = (float)(ChildNode.blackWinsDirect + 0.5f * ChildNode.drawsDirect) / (float)totalDirectsCount;
 
-                dataRow["NodeOrderValue"] = whiteWinChanceDirect + 
+                dataRow["NodeOrderValue"] = winChanceDirect + 
                     alpha * Node.ChildNodesList[i].PriorProb;
             }
 
@@ -631,7 +631,7 @@ namespace AvalonPellaTro.Engines
         private void UCB_NodeValue(TreeNodeMCTS Node)
         {
             float exp;
-            if (Node.rootNode.nodePosition[100] == 1)
+            if (Node.parentNode.nodePosition[100] == 1)
                 exp = Node.whiteWins + 0.5f * Node.draws;
             else
                 exp = Node.blackWins + 0.5f * Node.draws;
@@ -641,16 +641,16 @@ namespace AvalonPellaTro.Engines
             // The result share is taken from the parent's side to move. sumResults is non-zero
             // because selection only scores children already back-propagated, provided nodeLoops
             // is positive.
-            float exploreValue = (float)exp / (float)sumResults;
+            float exploitValue = (float)exp / (float)sumResults;
 
             // Prior term: expParam * prior * sqrt(parentVisits) / (1 + visits). Example: 1.5 * 0.2
             // * sqrt(100) / (1 + 9) = 0.3, and it shrinks as the child is visited more.
             float priorUcbValue =
                 expParam * 
                 Node.PriorProb * 
-                ((float)(Math.Sqrt(Node.rootNode.nVisits) / (1 + Node.nVisits)));
+                ((float)(Math.Sqrt(Node.parentNode.nVisits) / (1 + Node.nVisits)));
 
-            Node.ucbValue = exploreValue + priorUcbValue;
+            Node.ucbValue = exploitValue + priorUcbValue;
         }
 
         //Find values for all moves for MCTS console output and LLM consuptoin

@@ -71,17 +71,17 @@ internal class LibNN8Stars
     private static Tensor GetTensor01(List<byte[]> ListOfPositions, List<List<int[]>> allMovesPositions, bool GPU)
     {
         var startInx = 0;
-        var bathsize1 = ListOfPositions.Count - 1;
+        var lastBatchIndex = ListOfPositions.Count - 1;
         // An empty position list gives a tensor of shape [0, 3, 10, 10] rather than an error.
         var numSlices = ListOfPositions.Count;
         var boardSize = 10;  //puede ser 11x11
         // numSlices, 3 , 10, 10
         var arrayTer = new float[numSlices, 3, boardSize, boardSize];
-        for (int iBathNumber = startInx; iBathNumber <= bathsize1; iBathNumber++)
+        for (int iBatchNumber = startInx; iBatchNumber <= lastBatchIndex; iBatchNumber++)
         {
             // The planes are relative to this byte, not to a fixed colour. Two positions with
             // swapped colours and swapped colour bytes therefore encode identically.
-            var oneColor = ListOfPositions[iBathNumber][100];
+            var oneColor = ListOfPositions[iBatchNumber][100];
             for (int a = 0; a < boardSize; a++)
             {
                 for (int b = 0; b < boardSize; b++)
@@ -89,27 +89,27 @@ internal class LibNN8Stars
                     // Row-major index into the flat board. For example, row 3, column 7 gives 3 *
                     // 10 + 7 = 37.
                     var pX = a * boardSize + b;
-                    var val = ListOfPositions[iBathNumber][pX];
+                    var val = ListOfPositions[iBatchNumber][pX];
                     // Zero means an empty cell and leaves both stone planes at 0.
                     if (val == 0)
                         continue;
                     if (val == oneColor)
                     {
-                        arrayTer[iBathNumber, 0, a, b] = 1.0f;
+                        arrayTer[iBatchNumber, 0, a, b] = 1.0f;
                         continue;
                     }
-                    arrayTer[iBathNumber, 1, a, b] = 1.0f;
+                    arrayTer[iBatchNumber, 1, a, b] = 1.0f;
                 }
             }
             // Each move is read as {row, col}. Both values must be in 0..9 or the array index
             // throws. A move listed twice just sets the same cell to 1 again. An empty move list
             // leaves plane 2 all zero.
-            var allMoves = allMovesPositions[iBathNumber]; // int[]{ row,col}
+            var allMoves = allMovesPositions[iBatchNumber]; // int[]{ row,col}
             for (int j = 0; j < allMoves.Count; j++)
             {
                 var a = allMoves[j][0];
                 var b = allMoves[j][1];
-                arrayTer[iBathNumber, 2, a, b] = 1.0f;
+                arrayTer[iBatchNumber, 2, a, b] = 1.0f;
             }
         }
         Tensor outTensor;
@@ -129,38 +129,38 @@ internal class LibNN8Stars
     private static Tensor GetTensorBits(List<byte[]> ListOfPositions, List<List<int[]>> allMovesPositions, bool GPU)
     {
         var startInx = 0;
-        var bathsize1 = ListOfPositions.Count - 1;
+        var lastBatchIndex = ListOfPositions.Count - 1;
         var numSlices = ListOfPositions.Count;
         var boardSize = 10;  //puede ser 11x11
         // numSlices, 3 , 10, 10
         var arrayTer = new bool[numSlices, 3, boardSize, boardSize];
-        for (int iBathNumber = startInx; iBathNumber <= bathsize1; iBathNumber++)
+        for (int iBatchNumber = startInx; iBatchNumber <= lastBatchIndex; iBatchNumber++)
         {
             // The byte at index 100 is the reference colour for planes 0 and 1, as in GetTensor01.
-            var oneColor = ListOfPositions[iBathNumber][100];
+            var oneColor = ListOfPositions[iBatchNumber][100];
             for (int a = 0; a < boardSize; a++)
             {
                 for (int b = 0; b < boardSize; b++)
                 {
                     var pX = a * boardSize + b;
-                    var val = ListOfPositions[iBathNumber][pX];
+                    var val = ListOfPositions[iBatchNumber][pX];
                     if (val == 0)
                         continue;
                     if (val == oneColor)
                     {
-                        arrayTer[iBathNumber, 0, a, b] = true;
+                        arrayTer[iBatchNumber, 0, a, b] = true;
                         continue;
                     }
-                    arrayTer[iBathNumber, 1, a, b] = true;
+                    arrayTer[iBatchNumber, 1, a, b] = true;
                 }
             }
             // Moves are {row, col} pairs, each in 0..9.
-            var allMoves = allMovesPositions[iBathNumber]; // int[]{ row,col}
+            var allMoves = allMovesPositions[iBatchNumber]; // int[]{ row,col}
             for (int j = 0; j < allMoves.Count; j++)
             {
                 var a = allMoves[j][0];
                 var b = allMoves[j][1];
-                arrayTer[iBathNumber, 2, a, b] = true;
+                arrayTer[iBatchNumber, 2, a, b] = true;
             }
         }
         Tensor outTensor;

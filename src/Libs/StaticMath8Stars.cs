@@ -23,7 +23,7 @@ static class StaticMath8Stars
     /// squares.
     /// </summary>
     public const int EmptyFigStartBoard = 84;
-    public const int PosArrayLenth = 101;
+    public const int PosArrayLength = 101;
     public const int MoveTurnIndex = 100;
     public const int VectorMovesCountIndex = 0;
     public const int nOutputsValNet = 3;
@@ -279,7 +279,7 @@ static class StaticMath8Stars
         // Each random move can end the game, and after GameOver GetAllMoves finds nothing. Large
         // values of rndMovesTotal therefore depend on the game still having moves left.
         int movesCount = RandomMovesCount();
-        byte[] initPosition = CreateStandartInitialPosition();
+        byte[] initPosition = CreateStandardInitialPosition();
 
         for (int i = 0; i < movesCount; i++)
         {
@@ -381,8 +381,8 @@ static class StaticMath8Stars
 
     public static byte[] CopyPosition(byte[] sourcePosition)
     {
-        byte[] newPosition = new byte[PosArrayLenth];
-        for (int i = 0; i < PosArrayLenth; i++)
+        byte[] newPosition = new byte[PosArrayLength];
+        for (int i = 0; i < PosArrayLength; i++)
         {
             newPosition[i] = sourcePosition[i];
         }
@@ -394,9 +394,9 @@ static class StaticMath8Stars
     /// </summary>
     public static byte[] GetNextPosition(byte[] Position, int moveRow, int moveCol)
     {
-        byte[] newPosition = new byte[PosArrayLenth];
+        byte[] newPosition = new byte[PosArrayLength];
 
-        for (int i = 0; i < PosArrayLenth; i++)
+        for (int i = 0; i < PosArrayLength; i++)
         {
             newPosition[i] = Position[i];
         }
@@ -516,9 +516,9 @@ static class StaticMath8Stars
     /// <summary>
     /// Black moves first, with a diagonal pair of each colour in the centre 2x2.
     /// </summary>
-    public static byte[] CreateStandartInitialPosition()
+    public static byte[] CreateStandardInitialPosition()
     {
-        byte[] Position = new byte[PosArrayLenth];
+        byte[] Position = new byte[PosArrayLength];
         Position[MoveTurnIndex] = BlackTurn;
 
         SetPosSquare(Position, 5, 4, WhiteFig);

@@ -97,7 +97,7 @@ namespace AvalonPellaTro.PRG
         Label labelGameResult; Label labelMatchResult;
         Button startButton;
         BoardMoves movesVisualiser;
-        public async void StartEngineMatchAsinc(GBoard gBoard, BoardMoves movesVisualiser, int gamesTotal,
+        public async void StartEngineMatchAsync(GBoard gBoard, BoardMoves movesVisualiser, int gamesTotal,
             Label lbEngine1MoveInfo, Label lbEngine2MoveInfo, Label labelGameResult, Label labelMatchResult,
             Label labelEngine1, Label labelEngine2, int Engine01Index, int Engine02Index,
             Button startButton, int RndMoves)
@@ -210,14 +210,14 @@ namespace AvalonPellaTro.PRG
             // to 100, so an engine that never finishes the game keeps this loop running.
             while (Position[100] != 100)
             {
-                BestMoveData brs;
+                BestMoveData bestMoveData;
                 IEngine CurrEngine;
-                if (Position[100] == 1) { brs = EngineWhite.ShowsBestMoveAndStat(Position); CurrEngine = EngineWhite; }
-                else { brs = EngineBlack.ShowsBestMoveAndStat(Position); CurrEngine = EngineBlack; }
+                if (Position[100] == 1) { bestMoveData = EngineWhite.ShowsBestMoveAndStat(Position); CurrEngine = EngineWhite; }
+                else { bestMoveData = EngineBlack.ShowsBestMoveAndStat(Position); CurrEngine = EngineBlack; }
                 // Capture the mover before MakeSquareMove, because the move rewrites Position[100]
                 // to the next side or to 100.
                 int lastMoveTurn = Position[100];
-                MakeSquareMove(Position, brs.BestMove[0], brs.BestMove[1], Position[100]);
+                MakeSquareMove(Position, bestMoveData.BestMove[0], bestMoveData.BestMove[1], Position[100]);
                 int lastMoveEngineIndex = 0;
                 // Engine identity, not colour, selects the move-info label, so Engine 1's label
                 // stays the same after colours swap each game.
@@ -225,7 +225,7 @@ namespace AvalonPellaTro.PRG
                 // PositionReport copies the board, so the UI thread draws a snapshot even while
                 // this loop keeps changing Position.
                 progressPosition.Report(
-                    new PositionReport (Position, brs.BestMove, lastMoveTurn, lastMoveEngineIndex, brs.MoveInfo));
+                    new PositionReport (Position, bestMoveData.BestMove, lastMoveTurn, lastMoveEngineIndex, bestMoveData.MoveInfo));
                 Task.Delay(500).Wait();
             }
             var (GameResult, whiteCount, blackCount) = CalcGameResult(Position) ;
@@ -338,8 +338,8 @@ namespace AvalonPellaTro.PRG
         public static IEngine CreateEngineRandom(XmlNode nodeEngine)
         {
             string EngineName = nodeEngine.Attributes["EngineName"].InnerText;
-            string OverrideInfo = "Type: Random";
-            IEngine engine = new Engines.EngineRandom(EngineName, OverrideInfo);
+            string EngineParams = "Type: Random";
+            IEngine engine = new Engines.EngineRandom(EngineName, EngineParams);
             return engine;
         }
         public static IEngine CreateEnginePellaTroX(XmlNode nodeEngine, int SqlEpoch, bool RoundRobin)
@@ -352,7 +352,7 @@ namespace AvalonPellaTro.PRG
             float ExpParam = Convert.ToSingle(nodeEngine.Attributes["ExpParam"].InnerText, CultureInfo.InvariantCulture);
             string NNVersion = nodeEngine.Attributes["NNVersion"].InnerText;
             string NNFileName = nodeEngine.Attributes["NNFileName"].InnerText;
-            string OverrideInfo = $"Type: PellaTroX, MCTS loops: {MctsLoopsMax} Node loops: {NodeLoops} expParam {ExpParam}";
+            string EngineParams = $"Type: PellaTroX, MCTS loops: {MctsLoopsMax} Node loops: {NodeLoops} expParam {ExpParam}";
             string EngineName;
             string NNPath;
             //SqlEpoch == -1 -> battle net
@@ -379,7 +379,7 @@ namespace AvalonPellaTro.PRG
                     NNPath = AppConst.NNForSqlTournament(SqlEpoch);
                 }
             }
-            IEngine engine = new Engines.PellaTroX(EngineName, OverrideInfo, NNVersion,
+            IEngine engine = new Engines.PellaTroX(EngineName, EngineParams, NNVersion,
                     MctsLoopsMax, NodeLoops, NNPath, ExpParam);
             return engine;
         }

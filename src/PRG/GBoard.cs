@@ -24,15 +24,15 @@ namespace AvalonPellaTro.PRG
             {0,0},{0,1},{0,8},{0,9},{1,0},
             {1,9},{8,0},{8,9}, {9,0},{9,1},{9,8},{9,9}
         };
-        private double margine = 50; //Sākotnējā distance no Canvas līdz Board sāniem, ekrāna pikseļos.
-        private double boardEdgeMargine = 20; //Rāmis, ap galda laukumu, pēc default 20 pikseļi.
+        private double margin = 50; //Sākotnējā distance no Canvas līdz Board sāniem, ekrāna pikseļos.
+        private double boardEdgeMargin = 20; //Rāmis, ap galda laukumu, pēc default 20 pikseļi.
         /// <summary>
         /// Some loops use a literal 10 instead of this value.
         /// </summary>
         private int boardColumns = 10; //Šobrīd tiek izmantots tikai 10x10 laukums, tiek turēts mainīgajā, ja jāmaina izmērs.
 
         //Brushes priekš zīmēšanas.
-        private Brush brush = new SolidColorBrush(Avalonia.Media.Colors.LightGreen, 1);
+        private Brush boardBrush = new SolidColorBrush(Avalonia.Media.Colors.LightGreen, 1);
         private Brush brushEdge = new SolidColorBrush(Avalonia.Media.Color.FromRgb(255,0,0), 1);
         private Brush protectedSquareBrush = new SolidColorBrush(Avalonia.Media.Color.FromRgb(100, 150, 0), 1);
         private Brush whiteFigBrush = new SolidColorBrush(Avalonia.Media.Color.FromRgb(255,255,255), 1);
@@ -76,10 +76,10 @@ namespace AvalonPellaTro.PRG
         //0=tukšs, 1=balta figūra, 2=melna figūra
         private byte[] BoardPosition;
         
-        public GBoard(Canvas canvas, Ellipse moveTurm)
+        public GBoard(Canvas canvas, Ellipse moveTurn)
         {
             this.canvas = canvas;
-            MoveTurn = moveTurm;
+            MoveTurn = moveTurn;
             DrawBoard();
             progressAnimation = new Progress<AnimInfo>(); 
             progressAnimation.ProgressChanged += ProgressAnimation_ProgressChanged;
@@ -88,7 +88,7 @@ namespace AvalonPellaTro.PRG
         }
 
         //When the ReportProgress is called in the AnimationLoop, the ProgressAnimation_ProgressChanged will 
-        //call the DrawBoarAnimationFrame to update the ui current anim Frame.
+        //call the DrawBoardAnimationFrame to update the ui current anim Frame.
         private void ProgressAnimation_ProgressChanged(object? sender, AnimInfo e)
         {
             // Progress<T> raises ProgressChanged on the synchronization context it captured when
@@ -96,7 +96,7 @@ namespace AvalonPellaTro.PRG
             // the loop runs on a pool thread.
             Canvas staticThreadRef = this.canvas; 
             List<int[]> animFigureListRef = e.AnimFigureList;
-            DrawBoarAnimationFrame(staticThreadRef, e.lastMove, e.NewPosition, animFigureListRef, e.AnimPhase);
+            DrawBoardAnimationFrame(staticThreadRef, e.lastMove, e.NewPosition, animFigureListRef, e.AnimPhase);
         }
 
         private void AnimationLoop(IProgress<AnimInfo> progressAnimation,
@@ -106,7 +106,7 @@ namespace AvalonPellaTro.PRG
             if (lastMove == null || OldPosition== null)
             {
                 // With no last move or no old position, a single frame with a null list is
-                // reported. DrawBoarAnimationFrame then draws the plain board for NewPosition.
+                // reported. DrawBoardAnimationFrame then draws the plain board for NewPosition.
                 progressAnimation.Report(new AnimInfo(0, null, null, NewPosition));
                 return;
             }
@@ -205,31 +205,29 @@ namespace AvalonPellaTro.PRG
             // pieces.
             ClearBoard();
             
-            // The variable named canvasHeigth holds the width and canvasWidth holds the height.
-            // The left offset uses the width and the top offset uses the height.
-            double canvasHeigth = canvas.Bounds.Width; 
-            double canvasWidth = canvas.Bounds.Height;
+            double canvasWidth = canvas.Bounds.Width; 
+            double canvasHeight = canvas.Bounds.Height;
             //Maksimālais garums, ko režģis var aizņemt (bez ārējā marginīša).
-            double maxSquareSide = Math.Min(canvasHeigth, canvasWidth) - 2 * margine; 
+            double maxSquareSide = Math.Min(canvasWidth, canvasHeight) - 2 * margin; 
             //Distance no kreisās malas.
-            double distanceFromLeft = (canvasHeigth - maxSquareSide) / 2;
+            double distanceFromLeft = (canvasWidth - maxSquareSide) / 2;
             //Distance no augšas.
-            double distanceFromTop = (canvasWidth - maxSquareSide) / 2; 
+            double distanceFromTop = (canvasHeight - maxSquareSide) / 2; 
             //Rāmja izmērs un koordinātes.
-            double borderXPoint = maxSquareSide + 2 * boardEdgeMargine;
-            // The red frame extends boardEdgeMargine beyond the grid on every side. For the
+            double borderSide = maxSquareSide + 2 * boardEdgeMargin;
+            // The red frame extends boardEdgeMargin beyond the grid on every side. For the
             // example above it is 540 px wide at (130, 30).
-            double borderYPoint = distanceFromLeft - boardEdgeMargine; 
-            double borderZPoint = distanceFromTop - boardEdgeMargine;
+            double borderLeft = distanceFromLeft - boardEdgeMargin; 
+            double borderTop = distanceFromTop - boardEdgeMargin;
             
             Rectangle rectBorderEdge = new Rectangle();
             rectBorderEdge.Tag = "Big";
-            rectBorderEdge.Height = borderXPoint; rectBorderEdge.Width = borderXPoint;
+            rectBorderEdge.Height = borderSide; rectBorderEdge.Width = borderSide;
             rectBorderEdge.Stroke = Brushes.Black;
             rectBorderEdge.StrokeThickness = 1;
             rectBorderEdge.Fill = brushEdge;
-            Canvas.SetLeft(rectBorderEdge, borderYPoint); //Novietojam rāmi
-            Canvas.SetTop(rectBorderEdge, borderZPoint); //Novietojam rāmi
+            Canvas.SetLeft(rectBorderEdge, borderLeft); //Novietojam rāmi
+            Canvas.SetTop(rectBorderEdge, borderTop); //Novietojam rāmi
             canvas.Children.Add(rectBorderEdge);
 
             //Zīmē galveno galda laukumu.
@@ -239,7 +237,7 @@ namespace AvalonPellaTro.PRG
             mainRect.Width = maxSquareSide;
             mainRect.Stroke = Brushes.Black;
             mainRect.StrokeThickness = 1;
-            mainRect.Fill = brush;
+            mainRect.Fill = boardBrush;
             Canvas.SetLeft(mainRect, distanceFromLeft); //Novietojam galdu
             Canvas.SetTop(mainRect,distanceFromTop); //Novietojam galdu
             canvas.Children.Add(mainRect);
@@ -284,11 +282,11 @@ namespace AvalonPellaTro.PRG
         /// </summary>
         private void DrawBoardFigures(Canvas canvas)
         {
-            double canvasHeigth = canvas.Bounds.Width; double canvasWidth = canvas.Bounds.Height;
+            double canvasWidth = canvas.Bounds.Width; double canvasHeight = canvas.Bounds.Height;
             //Maksimālais garums, ko režģis var aizņemt (bez ārējā marginīša).
-            double maxSquareSide = Math.Min(canvasHeigth, canvasWidth) - 2 * margine; 
-            double distanceFromLeft = (canvasHeigth - maxSquareSide) / 2; 
-            double distanceFromTop = (canvasWidth - maxSquareSide) / 2; 
+            double maxSquareSide = Math.Min(canvasWidth, canvasHeight) - 2 * margin; 
+            double distanceFromLeft = (canvasWidth - maxSquareSide) / 2; 
+            double distanceFromTop = (canvasHeight - maxSquareSide) / 2; 
             //Zīmē figūras uz galda.
             if (BoardPosition != null)
                 for (int i = 0; i < boardColumns; i++)
@@ -313,7 +311,7 @@ namespace AvalonPellaTro.PRG
         /// Otherwise the changed figures are drawn in the given phase, the rest stays static.
         /// </summary>
         /// <param name="canvas"></param>
-        private void DrawBoarAnimationFrame(Canvas canvas, int[] lastMove, byte[] NewPosition,
+        private void DrawBoardAnimationFrame(Canvas canvas, int[] lastMove, byte[] NewPosition,
                               List<int[]> animFigureList, int animPhase)
         {
             if (lastMove == null)
@@ -360,10 +358,10 @@ namespace AvalonPellaTro.PRG
         /// </summary>
         private (double MainBoardHeight, double MainBoardLeft, double MainBoardTop) CalculateMainBoardParams(Canvas canvas)
         {
-            double canvasHeigth = canvas.Bounds.Width; double canvasWidth = canvas.Bounds.Height;
-            double maxSquareSide = Math.Min(canvasHeigth, canvasWidth) - 2 * margine; //Maksimālais garums, ko režģis var aizņemt (bez ārējā marginīša)
-            double distanceFromLeft = (canvasHeigth - maxSquareSide) / 2; //Distance no kreisās malas
-            double distanceFromTop = (canvasWidth - maxSquareSide) / 2; //Distance no augšas
+            double canvasWidth = canvas.Bounds.Width; double canvasHeight = canvas.Bounds.Height;
+            double maxSquareSide = Math.Min(canvasWidth, canvasHeight) - 2 * margin; //Maksimālais garums, ko režģis var aizņemt (bez ārējā marginīša)
+            double distanceFromLeft = (canvasWidth - maxSquareSide) / 2; //Distance no kreisās malas
+            double distanceFromTop = (canvasHeight - maxSquareSide) / 2; //Distance no augšas
             return (maxSquareSide, distanceFromLeft, distanceFromTop);
         }
 
@@ -421,26 +419,26 @@ namespace AvalonPellaTro.PRG
         /// Draws one protected square.
         /// </summary>
         private void DrawProtectedSquares(Canvas canvas, int row, int col, Brush currBrush,
-            double boardLenth, int boardColumns, double StartX, double StartY)
+            double boardLength, int boardColumns, double StartX, double StartY)
         {
-            double squareWidth = boardLenth / boardColumns;
+            double squareWidth = boardLength / boardColumns;
             double CenterX = StartX + col * squareWidth + squareWidth / 2;
             // Row 0 is at the bottom. With a 50 px square and a 500 px board, row 0 starts at
             // top+450 and row 9 at top+0.
-            double CenterY = StartY + boardLenth - (row + 1) * squareWidth + squareWidth / 2;
+            double CenterY = StartY + boardLength - (row + 1) * squareWidth + squareWidth / 2;
             double x = CenterX - squareWidth / 2;
             double y = CenterY - squareWidth / 2;
 
-            Rectangle rectRedSquare= new Rectangle();
-            rectRedSquare.Tag = "ProtectedSquare";
-            rectRedSquare.Height = squareWidth;
-            rectRedSquare.Width = squareWidth;
-            rectRedSquare.Stroke = Brushes.Black;
-            rectRedSquare.StrokeThickness = 1;
-            rectRedSquare.Fill = currBrush;
-            Canvas.SetLeft(rectRedSquare, x); //Novietojam kvadrātiņu
-            Canvas.SetTop(rectRedSquare, y); //Novietojam kvadrātiņu
-            canvas.Children.Add(rectRedSquare);
+            Rectangle rectProtectedSquare= new Rectangle();
+            rectProtectedSquare.Tag = "ProtectedSquare";
+            rectProtectedSquare.Height = squareWidth;
+            rectProtectedSquare.Width = squareWidth;
+            rectProtectedSquare.Stroke = Brushes.Black;
+            rectProtectedSquare.StrokeThickness = 1;
+            rectProtectedSquare.Fill = currBrush;
+            Canvas.SetLeft(rectProtectedSquare, x); //Novietojam kvadrātiņu
+            Canvas.SetTop(rectProtectedSquare, y); //Novietojam kvadrātiņu
+            canvas.Children.Add(rectProtectedSquare);
         }
 
         /// <summary>
@@ -483,26 +481,26 @@ namespace AvalonPellaTro.PRG
             // anglePhase * animPhase runs from 0 to about pi over the phases. With 20 phases the
             // step is 3.14/19, about 0.165, so cos goes from 1 at phase 0 to about -1 at phase 19.
             double MathCOS = Math.Cos(anglePhase * animPhase); // 1->-1
-            double relHeight = height * MathCOS;
-            double relWidth = width;
+            double relWidth = width * MathCOS;
+            double relHeight = height;
             // The colour switches when the cosine stops being positive. With 20 phases this is at
             // phase 10, where the angle is about 1.65 and past pi/2, so the piece changes colour
             // when it is at its thinnest.
             Brush currBrush = BrushStart; if (MathCOS > 0) currBrush = BrushStart; else currBrush = BrushEnd;
             // Abs keeps the size positive in the second half, where the cosine is negative. The
             // piece shrinks to zero and then grows back.
-            double unitHeightPix = Math.Abs(relHeight * boardSizePix / 10); 
-            double unitWidthPix = relWidth * boardSizePix / 10;
+            double unitWidthPix = Math.Abs(relWidth * boardSizePix / 10); 
+            double unitHeightPix = relHeight * boardSizePix / 10;
             double CenterX = StartX + col * squareWidth + squareWidth / 2;
             double CenterY = StartY + boardSizePix - (row + 1) * squareWidth + squareWidth / 2;
             // The shrinking size is used for Width and for the horizontal offset, so the piece
             // narrows sideways and stays centred in its square.
-            double x = CenterX - unitHeightPix / 2;
-            double y = CenterY - unitWidthPix / 2;
+            double x = CenterX - unitWidthPix / 2;
+            double y = CenterY - unitHeightPix / 2;
             var ellipse = new Ellipse();
             ellipse.Tag = "Circle";
-            ellipse.Height = unitWidthPix;
-            ellipse.Width = unitHeightPix;
+            ellipse.Height = unitHeightPix;
+            ellipse.Width = unitWidthPix;
             ellipse.Fill = currBrush;
             Canvas.SetLeft(ellipse, x);
             Canvas.SetTop(ellipse, y);           
@@ -514,32 +512,32 @@ namespace AvalonPellaTro.PRG
         /// </summary>
         private void DrawLastMoveMark(Canvas canvas, int row, int col)
         {
-            double canvasHeigth = canvas.Bounds.Width; 
-            double canvasWidth = canvas.Bounds.Height;
-            double maxSquareSide = Math.Min(canvasHeigth, canvasWidth) - 2 * margine; //Maksimālais garums, ko režģis var aizņemt (bez ārējā marginīša)
-            double distanceFromLeft = (canvasHeigth - maxSquareSide) / 2; //Distance no kreisās malas
-            double distanceFromTop = (canvasWidth - maxSquareSide) / 2; //Distance no augšas
+            double canvasWidth = canvas.Bounds.Width; 
+            double canvasHeight = canvas.Bounds.Height;
+            double maxSquareSide = Math.Min(canvasWidth, canvasHeight) - 2 * margin; //Maksimālais garums, ko režģis var aizņemt (bez ārējā marginīša)
+            double distanceFromLeft = (canvasWidth - maxSquareSide) / 2; //Distance no kreisās malas
+            double distanceFromTop = (canvasHeight - maxSquareSide) / 2; //Distance no augšas
             
             // Marķieris 20% no kvadrātiņa platuma
             double height = 0.2; double width = 0.2;
             double squareWidth = maxSquareSide / boardColumns;
             // The marker is 20% of a square. A 50 px square gives a 10 px dot.
-            double unitHeightPix = width * maxSquareSide / boardColumns;
-            double unitWidthPix = height * maxSquareSide / boardColumns;
+            double unitHeightPix = height * maxSquareSide / boardColumns;
+            double unitWidthPix = width * maxSquareSide / boardColumns;
 
             double CenterX = distanceFromLeft + col * squareWidth + squareWidth / 2;
             double CenterY = distanceFromTop + maxSquareSide - (row + 1) * squareWidth + squareWidth / 2;
-            double x = CenterX - unitHeightPix / 2;
-            double y = CenterY - unitWidthPix / 2;
+            double x = CenterX - unitWidthPix / 2;
+            double y = CenterY - unitHeightPix / 2;
 
-            Ellipse elliParam = new Ellipse();
-            elliParam.Tag = "Circle"; 
-            elliParam.Height = unitHeightPix; 
-            elliParam.Width = unitWidthPix;
-            elliParam.Fill = lastMoveBrush;
-            Canvas.SetLeft(elliParam, x);
-            Canvas.SetTop(elliParam, y);
-            canvas.Children.Add(elliParam);
+            Ellipse ellipse = new Ellipse();
+            ellipse.Tag = "Circle"; 
+            ellipse.Height = unitHeightPix; 
+            ellipse.Width = unitWidthPix;
+            ellipse.Fill = lastMoveBrush;
+            Canvas.SetLeft(ellipse, x);
+            Canvas.SetTop(ellipse, y);
+            canvas.Children.Add(ellipse);
         }
 
         /// <summary>
@@ -556,9 +554,9 @@ namespace AvalonPellaTro.PRG
         /// </summary>
         public (int row, int col) GetRowColFromMouseCoordinates(double mouseX, double mouseY)
         {
-            double canvasHeigth = canvas.Bounds.Width; 
-            double canvasWidth = canvas.Bounds.Height;
-            double maxSquareSide = Math.Min(canvasHeigth, canvasWidth) - 2 * margine; //Maksimālais garums, ko laukums var aizņemt ekrānā (bez ārējā marginīša)
+            double canvasWidth = canvas.Bounds.Width; 
+            double canvasHeight = canvas.Bounds.Height;
+            double maxSquareSide = Math.Min(canvasWidth, canvasHeight) - 2 * margin; //Maksimālais garums, ko laukums var aizņemt ekrānā (bez ārējā marginīša)
             double squareWidth = maxSquareSide / boardColumns; //Katra kvadratiņa platums/augstums
             // This uses the same centring as DrawMainBoard, so clicks map to the drawn grid.
             double leftX = canvas.Bounds.Width / 2 - maxSquareSide / 2; //Galda kreisā mala

@@ -130,12 +130,12 @@ namespace AvalonPellaTro.PRG
             }
         }
         /// <summary>
-        /// The human side only stores a move in HumanMove via MakeHumanrMove; this loop applies it
+        /// The human side only stores a move in HumanMove via MakeHumanMove; this loop applies it
         /// on its next pass and then clears it.
         /// </summary>
         public async Task TakeSingleGame(IProgress<PosReport> progressPosition, IProgress<ResultReport> progressResult)
         {
-            Position = StaticMath8Stars.CreateStandartInitialPosition();
+            Position = StaticMath8Stars.CreateStandardInitialPosition();
             progressPosition.Report(new PosReport(Position, null, -1));
             // Blocks the worker thread for one second so the starting position is visible before
             // play begins.
@@ -246,7 +246,7 @@ namespace AvalonPellaTro.PRG
             return (EngineWhite, EngineBlack);
         }
 
-        public void MakeHumanrMove(int row, int col)
+        public void MakeHumanMove(int row, int col)
         {
             // -1 means the click did not hit a square.
             if (row == -1 || col == -1)
@@ -258,7 +258,7 @@ namespace AvalonPellaTro.PRG
             // Checked and stored under the game loop's lock, so the move fits the position it is
             // applied to.
             lock (HumanMove)
-            if (NowIsHumanTurn() && HumanMakeValidMove(row, col))
+            if (NowIsHumanTurn() && HumanMoveIsValid(row, col))
             {
                 HumanMove[0] = row; HumanMove[1] = col;
             }
@@ -273,7 +273,7 @@ namespace AvalonPellaTro.PRG
             else
                 return false;
         }
-        private bool HumanMakeValidMove(int row, int col)
+        private bool HumanMoveIsValid(int row, int col)
         {
             if (StaticMath8Stars.TrySquareMove(Position, row, col, Position[100]))
                 return true;

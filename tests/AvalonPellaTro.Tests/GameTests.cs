@@ -55,7 +55,7 @@ public class GameTests
 
         // Random opens as Black: its move shows in the table and on the board, then White is to move.
         TestApp.PumpUntil(() => moves.Count == 1 && WhiteToMoveShown(window));
-        byte[] position = StaticMath8Stars.CreateStandartInitialPosition();
+        byte[] position = StaticMath8Stars.CreateStandardInitialPosition();
         int[] blackMove = StaticMath8Stars.GetAllMoves(position)
             .Single(move => BoardMoves.MoveToNotation(move) == moves[0].MoveBlack);
         StaticMath8Stars.MakeSquareMove(position, blackMove[0], blackMove[1], StaticMath8Stars.BlackTurn);
@@ -121,7 +121,7 @@ public class GameTests
             .First(node => node.Attributes!["EngineType"]!.InnerText == "PellaTroX");
         IEngine engine = EngineSerial.CreateEngineFromXmlNode(entry, -1, false);
 
-        byte[] position = StaticMath8Stars.CreateStandartInitialPosition();
+        byte[] position = StaticMath8Stars.CreateStandardInitialPosition();
         StaticMath8Stars.MakeSquareMove(position, 3, 5, StaticMath8Stars.BlackTurn);
         int[] move = engine.ShowBestMove(position);
         Assert.True(StaticMath8Stars.TrySquareMove(position, move[0], move[1], position[100]));

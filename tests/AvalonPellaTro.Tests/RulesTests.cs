@@ -9,7 +9,7 @@ public class RulesTests
 {
     private static byte[] Board(byte turn, params (int row, int col, byte fig)[] pieces)
     {
-        var position = new byte[PosArrayLenth];
+        var position = new byte[PosArrayLength];
         position[MoveTurnIndex] = turn;
         foreach (var (row, col, fig) in pieces)
             SetPosSquare(position, row, col, fig);
@@ -19,7 +19,7 @@ public class RulesTests
     [Fact]
     public void AMoveIsIllegalOnAnOccupiedAProtectedOrANonCapturingSquare()
     {
-        byte[] start = CreateStandartInitialPosition();
+        byte[] start = CreateStandardInitialPosition();
         Assert.True(TrySquareMove(start, 3, 5, BlackFig));
         Assert.False(TrySquareMove(start, 4, 4, BlackFig));
         Assert.False(TrySquareMove(start, 2, 2, BlackFig));
@@ -53,7 +53,7 @@ public class RulesTests
     [Fact]
     public void TheTurnPassesStaysWithTheMoverOrEndsTheGame()
     {
-        byte[] start = CreateStandartInitialPosition();
+        byte[] start = CreateStandardInitialPosition();
         MakeSquareMove(start, 3, 5, BlackFig);
         Assert.Equal(WhiteTurn, start[MoveTurnIndex]);
 
