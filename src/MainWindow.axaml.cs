@@ -113,13 +113,12 @@ namespace AvalonPellaTro
 
         public void AddMoveBlack_Click(object? sender, Avalonia.Interactivity.RoutedEventArgs args)
         {
-            // Player code 2 stands for black here and 1 for white.
-            boardMoves.AddMoveToTable([3, 5], 2);
+            boardMoves.AddMoveToTable([3, 5], StaticMath8Stars.BlackTurn);
         }
 
         public void AddMoveWhite_Click(object? sender, Avalonia.Interactivity.RoutedEventArgs args)
         {
-            boardMoves.AddMoveToTable([6, 6], 1);
+            boardMoves.AddMoveToTable([6, 6], StaticMath8Stars.WhiteTurn);
         }
 
         public void ClearLastRow_Click(object? sender, Avalonia.Interactivity.RoutedEventArgs args)

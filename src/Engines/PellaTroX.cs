@@ -87,7 +87,7 @@ namespace AvalonPellaTro.Engines
             public int NodeMoveTurn()
             {
                 // Index 100 of the position holds the side to move.
-                return nodePosition[100];
+                return nodePosition[MoveTurnIndex];
             }
 
             public List<byte[]> ExtractChildPositions()
@@ -303,7 +303,7 @@ namespace AvalonPellaTro.Engines
             if (Node.ChildNodesList.Count > 0)
                 return;
 
-            if (Node.nodePosition[100] == 100) //It means that game is over
+            if (Node.nodePosition[MoveTurnIndex] == GameOver) //It means that game is over
                 return;
 
             List<int[]> allMoves = GetAllMoves(Node.nodePosition);
@@ -446,7 +446,7 @@ namespace AvalonPellaTro.Engines
                 var pos = childNode.nodePosition;
                 // Index 100 holds the side to move, and the value 100 marks a finished game.
                 // Finished children are scored from StaticResult instead of the net.
-                if (pos[100] != 100)
+                if (pos[MoveTurnIndex] != GameOver)
                 {
                     float chanceWinWhite = outputValueNet[xCounter][0].item<float>();
                     float chanceWinBlack = outputValueNet[xCounter][1].item<float>();
@@ -468,7 +468,7 @@ namespace AvalonPellaTro.Engines
                     }
                     // The net's two columns are read as white/black only when the child's
                     // side-to-move byte is 1. Otherwise they are swapped before being stored.
-                    if (pos[100] == 1)
+                    if (pos[MoveTurnIndex] == WhiteTurn)
                     {
                         childNodes[xCounter].whiteWinsDirect = whiteWins;
                         childNodes[xCounter].blackWinsDirect = blackWins;
@@ -520,7 +520,7 @@ namespace AvalonPellaTro.Engines
                 int col = currentNode.lastMoveCol;
                 // The policy row is indexed as a 10-wide board, row * 10 + col, and the last row
                 // belongs to the parent position.
-                currentNode.PriorProb = outputPolicyNet[policyNetIndex][(row * 10) + col].item<float>();
+                currentNode.PriorProb = outputPolicyNet[policyNetIndex][(row * BoardSize) + col].item<float>();
             }
         }
 
@@ -603,7 +603,7 @@ namespace AvalonPellaTro.Engines
                 int totalDirectsCount = ChildNode.whiteWinsDirect + ChildNode.blackWinsDirect + ChildNode.drawsDirect;
 
                 float winChanceDirect = 0f;
-                if (Node.NodeMoveTurn() == 1)
+                if (Node.NodeMoveTurn() == WhiteTurn)
                     winChanceDirect = (float)(ChildNode.whiteWinsDirect + 0.5f * ChildNode.drawsDirect) / (float)totalDirectsCount;
                 else
                     winChanceDirect = (float)(ChildNode.blackWinsDirect + 0.5f * ChildNode.drawsDirect) / (float)totalDirectsCount;
@@ -631,7 +631,7 @@ namespace AvalonPellaTro.Engines
         private void UCB_NodeValue(TreeNodeMCTS Node)
         {
             float exp;
-            if (Node.parentNode.nodePosition[100] == 1)
+            if (Node.parentNode.nodePosition[MoveTurnIndex] == WhiteTurn)
                 exp = Node.whiteWins + 0.5f * Node.draws;
             else
                 exp = Node.blackWins + 0.5f * Node.draws;

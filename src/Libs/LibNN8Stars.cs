@@ -74,14 +74,14 @@ internal class LibNN8Stars
         var lastBatchIndex = ListOfPositions.Count - 1;
         // An empty position list gives a tensor of shape [0, 3, 10, 10] rather than an error.
         var numSlices = ListOfPositions.Count;
-        var boardSize = 10;  //puede ser 11x11
+        var boardSize = StaticMath8Stars.BoardSize;  //puede ser 11x11
         // numSlices, 3 , 10, 10
         var arrayTer = new float[numSlices, 3, boardSize, boardSize];
         for (int iBatchNumber = startInx; iBatchNumber <= lastBatchIndex; iBatchNumber++)
         {
             // The planes are relative to this byte, not to a fixed colour. Two positions with
             // swapped colours and swapped colour bytes therefore encode identically.
-            var oneColor = ListOfPositions[iBatchNumber][100];
+            var oneColor = ListOfPositions[iBatchNumber][StaticMath8Stars.MoveTurnIndex];
             for (int a = 0; a < boardSize; a++)
             {
                 for (int b = 0; b < boardSize; b++)
@@ -131,13 +131,13 @@ internal class LibNN8Stars
         var startInx = 0;
         var lastBatchIndex = ListOfPositions.Count - 1;
         var numSlices = ListOfPositions.Count;
-        var boardSize = 10;  //puede ser 11x11
+        var boardSize = StaticMath8Stars.BoardSize;  //puede ser 11x11
         // numSlices, 3 , 10, 10
         var arrayTer = new bool[numSlices, 3, boardSize, boardSize];
         for (int iBatchNumber = startInx; iBatchNumber <= lastBatchIndex; iBatchNumber++)
         {
             // The byte at index 100 is the reference colour for planes 0 and 1, as in GetTensor01.
-            var oneColor = ListOfPositions[iBatchNumber][100];
+            var oneColor = ListOfPositions[iBatchNumber][StaticMath8Stars.MoveTurnIndex];
             for (int a = 0; a < boardSize; a++)
             {
                 for (int b = 0; b < boardSize; b++)

@@ -6,6 +6,7 @@ using System.Linq;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Styling;
+using AvalonPellaTro.Libs;
 
 namespace AvalonPellaTro.PRG
 {
@@ -100,7 +101,7 @@ namespace AvalonPellaTro.PRG
             }
 
             // Black always starts a new row, even if the previous row has no White move.
-            if (moveturn == 2) // Move Black = 2
+            if (moveturn == StaticMath8Stars.BlackTurn) // Move Black = 2
             {
                 RowMoves rowMove = new RowMoves();
                 rowMove.MoveBlack = MoveToNotation(move);

@@ -29,7 +29,7 @@ namespace AvalonPellaTro.PRG
         }
         public class PositionReport
         {
-            public byte[] PositionCurrent { get; set; } = new byte[101];
+            public byte[] PositionCurrent { get; set; } = new byte[PosArrayLength];
             public int[] LastMove { get; set; } = new int[2];
             public int LastMoveTurn { get; set; }
             public int LastMoveEngineIndex { get; set; }
@@ -208,16 +208,16 @@ namespace AvalonPellaTro.PRG
             // Position[100] holds the side to move: 1 means White, any other value except 100
             // means Black, and 100 marks a finished game. The loop ends only when a move sets it
             // to 100, so an engine that never finishes the game keeps this loop running.
-            while (Position[100] != 100)
+            while (Position[MoveTurnIndex] != GameOver)
             {
                 BestMoveData bestMoveData;
                 IEngine CurrEngine;
-                if (Position[100] == 1) { bestMoveData = EngineWhite.ShowsBestMoveAndStat(Position); CurrEngine = EngineWhite; }
+                if (Position[MoveTurnIndex] == WhiteTurn) { bestMoveData = EngineWhite.ShowsBestMoveAndStat(Position); CurrEngine = EngineWhite; }
                 else { bestMoveData = EngineBlack.ShowsBestMoveAndStat(Position); CurrEngine = EngineBlack; }
                 // Capture the mover before MakeSquareMove, because the move rewrites Position[100]
                 // to the next side or to 100.
-                int lastMoveTurn = Position[100];
-                MakeSquareMove(Position, bestMoveData.BestMove[0], bestMoveData.BestMove[1], Position[100]);
+                int lastMoveTurn = Position[MoveTurnIndex];
+                MakeSquareMove(Position, bestMoveData.BestMove[0], bestMoveData.BestMove[1], Position[MoveTurnIndex]);
                 int lastMoveEngineIndex = 0;
                 // Engine identity, not colour, selects the move-info label, so Engine 1's label
                 // stays the same after colours swap each game.

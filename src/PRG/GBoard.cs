@@ -26,9 +26,6 @@ namespace AvalonPellaTro.PRG
         };
         private double margin = 50; //Sākotnējā distance no Canvas līdz Board sāniem, ekrāna pikseļos.
         private double boardEdgeMargin = 20; //Rāmis, ap galda laukumu, pēc default 20 pikseļi.
-        /// <summary>
-        /// Some loops use a literal 10 instead of this value.
-        /// </summary>
         private int boardColumns = 10; //Šobrīd tiek izmantots tikai 10x10 laukums, tiek turēts mainīgajā, ja jāmaina izmērs.
 
         //Brushes priekš zīmēšanas.
@@ -181,12 +178,12 @@ namespace AvalonPellaTro.PRG
             if (Position == null) return;
             // Index 100 holds whose turn it is: 1 is white, 2 is black, anything else hides the
             // circle. The array must have at least 101 elements.
-            if (Position[100] == 1)
+            if (Position[MoveTurnIndex] == WhiteTurn)
             {
                 MoveTurn.IsVisible = true;
                 MoveTurn.Fill = new SolidColorBrush(Avalonia.Media.Colors.White, 1);
             }
-            else if (Position[100] == 2)
+            else if (Position[MoveTurnIndex] == BlackTurn)
             {
                 MoveTurn.IsVisible = true;
                 MoveTurn.Fill = new SolidColorBrush(Avalonia.Media.Colors.Black, 1);
@@ -295,10 +292,10 @@ namespace AvalonPellaTro.PRG
                     {
                         // Squares are read through GetPosSquare with (row, column). Values 1 and 2
                         // draw white and black pieces; any other value leaves the square empty.
-                        if (BoardPosition.GetPosSquare(i, j) == 1)
+                        if (BoardPosition.GetPosSquare(i, j) == WhiteFig)
                             DrawSimpleUnitOnGraphicsObject(canvas, i, j, whiteFigBrush, this.boardColumns,
                                         maxSquareSide, distanceFromLeft, distanceFromTop);
-                        if (BoardPosition.GetPosSquare(i, j) == 2)
+                        if (BoardPosition.GetPosSquare(i, j) == BlackFig)
                             DrawSimpleUnitOnGraphicsObject(canvas, i, j, blackFigBrush, this.boardColumns,
                                         maxSquareSide, distanceFromLeft, distanceFromTop);
                     }
@@ -329,17 +326,17 @@ namespace AvalonPellaTro.PRG
             // Each frame rebuilds the whole board, then adds static and flipping pieces on top.
             DrawMainBoard(canvas);
             var (mainBoardHeight, mainBoardLeft, mainBoardTop) = CalculateMainBoardParams(canvas);
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < boardColumns; i++)
             {
-                for (int j= 0; j < 10; j++)
+                for (int j= 0; j < boardColumns; j++)
                 {
                     // animFigureList is never null here, because a null last move returned above.
                     if (!FigureNeedsToBeAnimated(i, j, animFigureList))
                     {
-                        if (NewPosition.GetPosSquare(i, j) == 1) //statiskās figūras
+                        if (NewPosition.GetPosSquare(i, j) == WhiteFig) //statiskās figūras
                             DrawSimpleUnitOnGraphicsObject(canvas, i, j, whiteFigBrush, 
                                     boardColumns, mainBoardHeight, mainBoardLeft, mainBoardTop);
-                        if (NewPosition.GetPosSquare(i, j) == 2) 
+                        if (NewPosition.GetPosSquare(i, j) == BlackFig) 
                             DrawSimpleUnitOnGraphicsObject(canvas, i, j, blackFigBrush, 
                                     boardColumns, mainBoardHeight, mainBoardLeft, mainBoardTop);
                     }
@@ -372,15 +369,15 @@ namespace AvalonPellaTro.PRG
         private List<int[]> FindFiguresToAnimate(byte[] NewPosition, byte[] OldPosition) 
         {
             List<int[]> animFigureList = new List<int[]>();
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < boardColumns; i++)
             {
-                for (int j = 0; j < 10; j++)
+                for (int j = 0; j < boardColumns; j++)
                 {
                     int act = NewPosition.GetPosSquare(i, j);
                     int old = OldPosition.GetPosSquare(i, j);
                     // Only squares that held a piece before and now differ are flipped. A newly
                     // placed piece (old value 0) is not in the list and is drawn statically.
-                    if (act != old && old != 0)
+                    if (act != old && old != EmptyFig)
                     {
                         animFigureList.Add(new int[] { i, j });
                     }
@@ -402,7 +399,7 @@ namespace AvalonPellaTro.PRG
         private (Brush, Brush) GetStartEndAnimationBrush(Brush BrushWhite, Brush BrushBlack, int LastMoveColor)
         {
             Brush BrushStart; Brush BrushEnd;
-            if (LastMoveColor == 1)
+            if (LastMoveColor == WhiteFig)
             {
                 BrushStart = BrushBlack;
                 BrushEnd = BrushWhite;
@@ -475,8 +472,7 @@ namespace AvalonPellaTro.PRG
                     double boardSizePix, double StartX, double StartY)
         {
             double height = 0.90f; double width = 0.90f;             
-            // The square size here is always board size / 10, not boardColumns.
-            double squareWidth = boardSizePix / 10;
+            double squareWidth = boardSizePix / boardColumns;
             double anglePhase = 3.14f / (animPhaseTotal-1);
             // anglePhase * animPhase runs from 0 to about pi over the phases. With 20 phases the
             // step is 3.14/19, about 0.165, so cos goes from 1 at phase 0 to about -1 at phase 19.
@@ -489,8 +485,8 @@ namespace AvalonPellaTro.PRG
             Brush currBrush = BrushStart; if (MathCOS > 0) currBrush = BrushStart; else currBrush = BrushEnd;
             // Abs keeps the size positive in the second half, where the cosine is negative. The
             // piece shrinks to zero and then grows back.
-            double unitWidthPix = Math.Abs(relWidth * boardSizePix / 10); 
-            double unitHeightPix = relHeight * boardSizePix / 10;
+            double unitWidthPix = Math.Abs(relWidth * boardSizePix / boardColumns); 
+            double unitHeightPix = relHeight * boardSizePix / boardColumns;
             double CenterX = StartX + col * squareWidth + squareWidth / 2;
             double CenterY = StartY + boardSizePix - (row + 1) * squareWidth + squareWidth / 2;
             // The shrinking size is used for Width and for the horizontal offset, so the piece

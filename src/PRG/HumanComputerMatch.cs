@@ -103,7 +103,7 @@ namespace AvalonPellaTro.PRG
             /// Index 100 holds the side to move (1 white, 2 black), and the value 100 there ends
             /// the game.
             /// </summary>
-            public byte[] PositionCurrent { get; set; } = new byte[101];
+            public byte[] PositionCurrent { get; set; } = new byte[StaticMath8Stars.PosArrayLength];
 
             public int[] LastMove { get; set; } = new int[2];
 
@@ -140,7 +140,7 @@ namespace AvalonPellaTro.PRG
             // Blocks the worker thread for one second so the starting position is visible before
             // play begins.
             Task.Delay(1000).Wait();    //show initial position
-            while (Position[100] != 100 && !GameStopped)
+            while (Position[StaticMath8Stars.MoveTurnIndex] != StaticMath8Stars.GameOver && !GameStopped)
             {
                 if (NowIsHumanTurn())
                 {
@@ -151,8 +151,8 @@ namespace AvalonPellaTro.PRG
                     {
                         // The side is read before the move because MakeSquareMove updates
                         // Position[100].
-                        var moveTurn = Position[100];
-                        StaticMath8Stars.MakeSquareMove(Position, HumanMove[0], HumanMove[1], Position[100]);
+                        var moveTurn = Position[StaticMath8Stars.MoveTurnIndex];
+                        StaticMath8Stars.MakeSquareMove(Position, HumanMove[0], HumanMove[1], Position[StaticMath8Stars.MoveTurnIndex]);
                         // Set here rather than by the board so the wait below cannot pass before
                         // the UI thread starts the animation.
                         gBoard.AnimationIsRunning = true;
@@ -164,7 +164,7 @@ namespace AvalonPellaTro.PRG
                 else
                 {
                     int[] bestMove;
-                    if (Position[100] == 1)
+                    if (Position[StaticMath8Stars.MoveTurnIndex] == StaticMath8Stars.WhiteTurn)
                     {
                         bestMove = EngineWhite.ShowBestMove(Position);
                     }
@@ -175,8 +175,8 @@ namespace AvalonPellaTro.PRG
                     // A match replaced during the engine's search leaves the board to the new one.
                     if (GameStopped)
                         break;
-                    var moveTurn = Position[100];
-                    StaticMath8Stars.MakeSquareMove(Position, bestMove[0], bestMove[1], Position[100]);
+                    var moveTurn = Position[StaticMath8Stars.MoveTurnIndex];
+                    StaticMath8Stars.MakeSquareMove(Position, bestMove[0], bestMove[1], Position[StaticMath8Stars.MoveTurnIndex]);
                     gBoard.AnimationIsRunning = true;
                     progressPosition.Report(new PosReport(Position, bestMove, moveTurn));
                 }
@@ -266,16 +266,16 @@ namespace AvalonPellaTro.PRG
 
         private bool NowIsHumanTurn()
         {
-            if (Position[100] == 1 && EngineWhite == null)
+            if (Position[StaticMath8Stars.MoveTurnIndex] == StaticMath8Stars.WhiteTurn && EngineWhite == null)
                 return true;
-            else if (Position[100] == 2 && EngineBlack == null)
+            else if (Position[StaticMath8Stars.MoveTurnIndex] == StaticMath8Stars.BlackTurn && EngineBlack == null)
                 return true;
             else
                 return false;
         }
         private bool HumanMoveIsValid(int row, int col)
         {
-            if (StaticMath8Stars.TrySquareMove(Position, row, col, Position[100]))
+            if (StaticMath8Stars.TrySquareMove(Position, row, col, Position[StaticMath8Stars.MoveTurnIndex]))
                 return true;
             else
                 return false;
