@@ -34,7 +34,6 @@ namespace AvalonPellaTro
             Canvas01.PointerPressed += Canvas01_PointerPressed;
 
             AppStart.SetStartParams(this);
-            int columns = MovesGrid1.Columns.Count;
             boardMoves.FormatTable(MovesGrid1);
 
         }
@@ -107,8 +106,8 @@ namespace AvalonPellaTro
         {
             // Gives between 0 and 19 empty squares.
             int empty = rndMain.Next(0, 20);
-            byte[] SP = StaticMath8Stars.CreateRandomStartPosition(rndMain, empty);
-            boardMain.DrawPosition(SP);
+            byte[] startPosition = StaticMath8Stars.CreateRandomStartPosition(rndMain, empty);
+            boardMain.DrawPosition(startPosition);
         }
 
         public void AddMoveBlack_Click(object? sender, Avalonia.Interactivity.RoutedEventArgs args)

@@ -181,8 +181,7 @@ namespace AvalonPellaTro.Engines
             // TakeRandomMove.
             if (figures == 4)
             {
-                var m = TakeRandomMove(random , Position);
-                return m;
+                return TakeRandomMove(random , Position);
             }
 
             (int bestRow, int bestCol , List<int[]> mctsValues) = MainMCTSLoop(Position);
@@ -198,7 +197,6 @@ namespace AvalonPellaTro.Engines
         /// <returns></returns>
         public BestMoveData ShowsBestMoveAndStat(byte[] Position)
         {    
-            float nodesPerSecond = (float)NodesSimulatedTotal / (float)CalculationTime * 1000f;
             double timeInSeconds = Math.Round((double)CalculationTime / 1000, 2);
 
             var figures = FiguresOnTheBoard(Position);
@@ -250,8 +248,7 @@ namespace AvalonPellaTro.Engines
             //MCTS main loop
             for (int looper = 0; looper < mctsLoopsMax; looper++)
             {
-                TreeNodeMCTS selectedNode = null;
-                SelectNode(treeRootNode, out selectedNode);//1
+                SelectNode(treeRootNode, out TreeNodeMCTS selectedNode);//1
                 ExpandNode(selectedNode);//2
                 SimulateNode(selectedNode);//3
                 BackPropagate(selectedNode);//4
@@ -573,11 +570,10 @@ namespace AvalonPellaTro.Engines
         {
             // A finished leaf reached by selection contributes nodeLoops results, matching the
             // size of a simulated child's batch.
-            int simCounter = nodeLoops;
             (int WhiteObjects, int BlackObjects) = StaticResult(treeNodeMCTS.nodePosition);
-            if (WhiteObjects > BlackObjects) return (simCounter, 0, 0);
-            else if (WhiteObjects < BlackObjects) return (0, simCounter, 0);
-            else return (0, 0, simCounter);
+            if (WhiteObjects > BlackObjects) return (nodeLoops, 0, 0);
+            else if (WhiteObjects < BlackObjects) return (0, nodeLoops, 0);
+            else return (0, 0, nodeLoops);
         }
 
         //Sorting in descending order process
@@ -604,9 +600,9 @@ namespace AvalonPellaTro.Engines
 
                 float winChanceDirect = 0f;
                 if (Node.NodeMoveTurn() == WhiteTurn)
-                    winChanceDirect = (float)(ChildNode.whiteWinsDirect + 0.5f * ChildNode.drawsDirect) / (float)totalDirectsCount;
+                    winChanceDirect = (ChildNode.whiteWinsDirect + 0.5f * ChildNode.drawsDirect) / totalDirectsCount;
                 else
-                    winChanceDirect = (float)(ChildNode.blackWinsDirect + 0.5f * ChildNode.drawsDirect) / (float)totalDirectsCount;
+                    winChanceDirect = (ChildNode.blackWinsDirect + 0.5f * ChildNode.drawsDirect) / totalDirectsCount;
 
                 dataRow["NodeOrderValue"] = winChanceDirect + 
                     alpha * Node.ChildNodesList[i].PriorProb;
@@ -641,7 +637,7 @@ namespace AvalonPellaTro.Engines
             // The result share is taken from the parent's side to move. sumResults is non-zero
             // because selection only scores children already back-propagated, provided nodeLoops
             // is positive.
-            float exploitValue = (float)exp / (float)sumResults;
+            float exploitValue = exp / sumResults;
 
             // Prior term: expParam * prior * sqrt(parentVisits) / (1 + visits). Example: 1.5 * 0.2
             // * sqrt(100) / (1 + 9) = 0.3, and it shrinks as the child is visited more.

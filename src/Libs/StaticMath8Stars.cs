@@ -419,14 +419,10 @@ static class StaticMath8Stars
         return nextPositionList;
     }
 
-    /// <summary>
-    /// The counted empty squares include the 12 blocked ones but are not returned.
-    /// </summary>
     public static (int whites, int blacks) StaticResult(byte[] Position)
     {
         int White = 0;
         int Black = 0;
-        int Empty = 0;
         for (int Row = 0; Row < BoardSize; Row++)
         {
             for (int Col = 0; Col < BoardSize; Col++)
@@ -438,9 +434,6 @@ static class StaticMath8Stars
                         break;
                     case BlackFig:
                         Black++;
-                        break;
-                    default:
-                        Empty++;
                         break;
                 }
             }
@@ -470,9 +463,7 @@ static class StaticMath8Stars
             }
         }
 
-        var caslteq = protectedSquares.GetLength(0);
-
-        return Empty - caslteq;
+        return Empty - protectedSquares.GetLength(0);
     }
 
     public static int FiguresOnTheBoard(byte[] Position)

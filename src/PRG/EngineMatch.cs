@@ -115,13 +115,10 @@ namespace AvalonPellaTro.PRG
             progressMatchReport.ProgressChanged += ProgressMatchReport_ProgressChanged;
             Progress<GameStatReport> progressStartReport = new();
             progressStartReport.ProgressChanged += ProgressStartReport_ProgressChanged;
-            var t = SetEngineByIndex(Engine01Index, Engine02Index);
-            IEngine Engine1 = t.Item1;
-            IEngine Engine2 = t.Item2;
+            (IEngine Engine1, IEngine Engine2) = SetEngineByIndex(Engine01Index, Engine02Index);
             labelEngine1.Content = "Engine1: " + Engine1.ShowEngineInfo();
             labelEngine2.Content = "Engine2: " + Engine2.ShowEngineInfo();
-            // Both arguments are the integer 0, so the label starts as "0 - 0".
-            this.labelMatchResult.Content= $"{0} - {0}";
+            this.labelMatchResult.Content= "0 - 0";
             // The whole match runs off the UI thread. The Progress objects were created on the UI
             // thread above, so their handlers marshal back to it for label and board updates.
             await Task.Run(() => StartEngineMatch(progressMatchReport,
@@ -164,7 +161,6 @@ namespace AvalonPellaTro.PRG
             IProgress<GameStatReport> progressStartReport,
             IEngine Engine1, IEngine Engine2, int gamesTotal, int RndMoves)
         {
-            int gameIndex = 0;
             for (int i = 0; i < gamesTotal; i++)
             {
                 // A new random start position is made for every game, so the two colour-swapped
@@ -190,7 +186,6 @@ namespace AvalonPellaTro.PRG
                 UpdateGlobalResults(Engine1, EngineWhite, EngineBlack, GameResult);
                 progressMatchReport.Report(new MatchReport(Engine1, Engine2, EngineWhite, EngineBlack,
                        Engine1Wins, Engine2Wins, DrawsCount, GameResult, whiteCount, blackCount, i + 1));
-                gameIndex++;
                 // This blocking pause runs on the pool thread started by Task.Run, so it leaves
                 // the UI responsive while the game result stays on screen.
                 Task.Delay(2000).Wait();
@@ -228,8 +223,7 @@ namespace AvalonPellaTro.PRG
                     new PositionReport (Position, bestMoveData.BestMove, lastMoveTurn, lastMoveEngineIndex, bestMoveData.MoveInfo));
                 Task.Delay(500).Wait();
             }
-            var (GameResult, whiteCount, blackCount) = CalcGameResult(Position) ;
-            return (GameResult, whiteCount, blackCount);
+            return CalcGameResult(Position);
         }
         /// <summary>
         /// The winner is decided only by comparing the two counts from StaticResult, and equal

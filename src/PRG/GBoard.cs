@@ -91,9 +91,7 @@ namespace AvalonPellaTro.PRG
             // Progress<T> raises ProgressChanged on the synchronization context it captured when
             // it was created in the constructor. So this handler runs on the UI thread even though
             // the loop runs on a pool thread.
-            Canvas staticThreadRef = this.canvas; 
-            List<int[]> animFigureListRef = e.AnimFigureList;
-            DrawBoardAnimationFrame(staticThreadRef, e.lastMove, e.NewPosition, animFigureListRef, e.AnimPhase);
+            DrawBoardAnimationFrame(canvas, e.lastMove, e.NewPosition, e.AnimFigureList, e.AnimPhase);
         }
 
         private void AnimationLoop(IProgress<AnimInfo> progressAnimation,

@@ -3,7 +3,6 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using System;
 using System.Xml;
-using System.Diagnostics;
 using System.Threading.Tasks;
 using AvalonPellaTro.Libs;
 
@@ -180,13 +179,9 @@ namespace AvalonPellaTro.PRG
                     gBoard.AnimationIsRunning = true;
                     progressPosition.Report(new PosReport(Position, bestMove, moveTurn));
                 }
-                var anim = gBoard.AnimationIsRunning;
-                var stopwatch = Stopwatch.StartNew();
                 // While it is the human's turn and no move is stored, the flag is normally clear,
                 // so this returns at once and the loop polls every 50 ms.
                 await Task.Run(() => WaitForBoardAnimation(gBoard));
-                stopwatch.Stop();
-                var ms = stopwatch.ElapsedMilliseconds;
                 Task.Delay(50).Wait();
             }
             if (!GameStopped)
@@ -212,8 +207,8 @@ namespace AvalonPellaTro.PRG
             XmlNode node = doc.DocumentElement.SelectSingleNode(@"/Engines");
             foreach (XmlNode childNode in node.ChildNodes)
             {
-                playerWhite.Items.Add((string)childNode.Attributes[@"EngineName"].InnerText);
-                playerBlack.Items.Add((string)childNode.Attributes[@"EngineName"].InnerText);
+                playerWhite.Items.Add(childNode.Attributes[@"EngineName"].InnerText);
+                playerBlack.Items.Add(childNode.Attributes[@"EngineName"].InnerText);
             }
             playerWhite.SelectedIndex = 0;
             // Index 1 requires at least two entries in the setup file.
